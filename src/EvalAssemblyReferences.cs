@@ -1,0 +1,19 @@
+using UnityEngine;
+
+[System.Serializable]
+class EvalAssemblyReferences
+{
+    /// <summary>
+    /// Assemblies exposed to runtime script evaluation: this assembly, the core library,
+    /// UnityEngine, the Boo and UnityScript runtimes and compiler, and the one holding MouseLook.
+    /// </summary>
+    public static readonly System.Reflection.Assembly[] Value = new[] {
+	    System.Reflection.Assembly.GetExecutingAssembly(),
+	    typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid).Assembly,
+	    typeof(UnityEngine.Security).Assembly,
+	    typeof(Boo.Lang.AbstractGenerator).Assembly,
+	    typeof(UnityScript.Lang.Array).Assembly,
+	    typeof(UnityScript.UnityScriptCompiler).Assembly,
+	    typeof(MouseLook).Assembly
+    };
+}
