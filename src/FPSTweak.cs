@@ -39,7 +39,7 @@ public class FPSTweak : MonoBehaviour {
 	/// </summary>
 	public void Awake()
 	{
-		cameras = (Camera[])((Cameras)Utils.MainControl().GetComponent(typeof(Cameras))).Cameras;
+		cameras = (Camera[])((Cameras)Utils.MainControl().GetComponent(typeof(Cameras))).ad;
 
 		OrigLightSettings origLightSettings;
 		foreach (Light origLight in FindObjectsOfType(typeof(Light)))

@@ -99,6 +99,17 @@ public class Utils : MonoBehaviour
 		return "#" + string.Format("{0:x6}", color);
 	}
 
+	public static RGBColor HexToRGB(string hexColor)
+	{
+		// The inverse of RGBToHex: "#ff8000" and "ff8000" both give 255, 128, 0.
+		int color = Convert.ToInt32(hexColor.Trim().TrimStart('#'), 16);
+		var rgb = new RGBColor();
+		rgb.r = (color >> 16) & 255;
+		rgb.g = (color >> 8) & 255;
+		rgb.b = color & 255;
+		return rgb;
+	}
+
 	public static bool ApplyToAllChild(string objectName)
 	{
 		bool flag = false;
