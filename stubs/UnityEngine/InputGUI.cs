@@ -120,11 +120,15 @@ namespace UnityEngine
 		static List<Engine.ScreenItem> drawn = new List<Engine.ScreenItem>();
 		static Rect windowRect;
 		static int windowId, draggedWindow = int.MinValue;
+		static readonly List<Action> windows = new List<Action>();
+		static readonly Dictionary<int, Rect> moved = new Dictionary<int, Rect>();
 		static string nextControlName, focusedControl;
 
 		internal static void Reset()
 		{
 			draggedWindow = int.MinValue;
+			windows.Clear();
+			moved.Clear();
 			focusedControl = null;
 			Event.current = new Event();
 		}
@@ -160,6 +164,10 @@ namespace UnityEngine
 						groups.Clear();
 						nextControlName = null;
 						Engine.Call(mb, "OnGUI");
+						var pending = windows.ToArray();
+						windows.Clear();
+						foreach (var w in pending)
+							w();
 					}
 			}
 			if (!held)
@@ -245,22 +253,29 @@ namespace UnityEngine
 
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return Window(id, clientRect, func, text, null); }
 
-		/// <summary>Calls func inside the window and returns the window's rect, moved by DragWindow.</summary>
+		/// <summary>
+		/// As in the engine, func runs after the caller's OnGUI returns, and the rect returned is the
+		/// one DragWindow moved it to in the previous event.
+		/// </summary>
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
 		{
-			Rect outerRect = windowRect;
-			int outerId = windowId;
-			if (!string.IsNullOrEmpty(text))
-				Draw(text, null, new Rect(clientRect.x, clientRect.y, clientRect.width, 20));
-			windowRect = clientRect;
-			windowId = id;
-			BeginGroup(clientRect);
-			func(id);
-			EndGroup();
-			var result = windowRect;
-			windowRect = outerRect;
-			windowId = outerId;
-			return result;
+			if (moved.TryGetValue(id, out var dragged) && moved.Remove(id))
+				clientRect = dragged;
+			var rect = clientRect;
+			windows.Add(() => {
+				offset = new Vector2(0, 0);
+				groups.Clear();
+				if (!string.IsNullOrEmpty(text))
+					Draw(text, null, new Rect(rect.x, rect.y, rect.width, 20));
+				windowRect = rect;
+				windowId = id;
+				BeginGroup(rect);
+				func(id);
+				EndGroup();
+				if (!windowRect.Equals(rect))
+					moved[id] = windowRect;
+			});
+			return clientRect;
 		}
 
 		public static void DragWindow() { DragWindow(new Rect(0, 0, 10000, 10000)); }
