@@ -89,10 +89,10 @@ public static class Program
 				Engine.Frame();
 				break;
 			case "button":
-				Input.SetButton(words[1], words[2] == "on");
+				Input.SetButton(string.Join(" ", words.Skip(1).SkipLast(1)), words.Last() == "on");
 				break;
 			case "axis":
-				Input.SetAxis(words[1], Number(words[2]));
+				Input.SetAxis(string.Join(" ", words.Skip(1).SkipLast(1)), Number(words.Last()));
 				break;
 			case "type":
 				Input.inputString = line.Substring(line.IndexOf("type") + 5);
