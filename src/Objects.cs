@@ -63,18 +63,17 @@ public class Objects : MonoBehaviour
 		if (Utils.GetStrLength(objectName) == 0)
 			return;
 		Component[] components = Utils.GetObjectComponents(objectName, typeof(Animation));
+		// The range is put in order once, before the loop, so every component plays it the same way.
+		bool reverse = startFrame > endFrame;
+		if (reverse) {
+			int temp = startFrame;
+			startFrame = endFrame;
+			endFrame = temp;
+		}
 		foreach (Component component in components) {
 			Animation anim = (Animation)component;
 			if (!anim.clip)
 				continue;
-			// The swap touches the parameters themselves, so once the first component swaps them,
-			// later components in the loop see the range in order and play it forwards.
-			bool reverse = startFrame > endFrame;
-			if (reverse) {
-				int temp = startFrame;
-				startFrame = endFrame;
-				endFrame = temp;
-			}
 			anim.clip.wrapMode = loop ? WrapMode.Loop : WrapMode.ClampForever;
 			string clipName = anim.clip.name;
 			// Re-adding under the same name replaces the existing state, so only the range given
