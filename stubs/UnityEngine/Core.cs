@@ -58,8 +58,6 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			if (original is Component c)
-				return Engine.Clone(c.gameObject).GetComponent(c.GetType());
 			return Engine.Clone((GameObject)original);
 		}
 
@@ -96,8 +94,6 @@ namespace UnityEngine
 		internal bool isActive = true, isTemplate;
 		public int layer;
 		public Transform transform { get; private set; }
-
-		public GameObject() : this("New Game Object") {}
 
 		public GameObject(string name) : this(name, false) {}
 
@@ -304,7 +300,6 @@ namespace UnityEngine
 		internal List<Transform> children = new List<Transform>();
 
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
-		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
 
 		Vector3 lossyScale { get { var s = _parent ? _parent.lossyScale : Vector3.one; return Vector3.Scale(s, localScale); } }
 
@@ -324,7 +319,6 @@ namespace UnityEngine
 		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Transform parent
 		{
@@ -382,7 +376,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get { return Engine.frameTime; } }
 		public static float time { get { return (float)Engine.time; } }
-		public static int frameCount { get { return Engine.frameCount; } }
 		// Start runs "before" the frame's updates, so a first Update never measures a zero interval.
 		public static float realtimeSinceStartup { get { return (float)(Engine.time - (Engine.inStart ? Engine.frameTime / 2 : 0)); } }
 	}
@@ -452,7 +445,6 @@ namespace UnityEngine
 				error = "Couldn't open file " + path;
 		}
 
-		public bool isDone { get { return true; } }
 		public string text { get { return bytes == null ? string.Empty : new StreamReader(new MemoryStream(bytes), true).ReadToEnd(); } }
 		public void LoadImageIntoTexture(Texture2D tex) { if (bytes != null) Engine.LoadPng(bytes, tex); }
 	}
@@ -569,16 +561,16 @@ namespace UnityEngine
 			foreach (var p in invokes.ToArray())
 				if (p.time <= time + 1e-6 && invokes.Remove(p) && !p.owner.destroyed)
 					Invoke(p.owner, FindMethod(p.owner.GetType(), p.method, 0), null);
-			foreach (var c in Live<Animation>())
+			foreach (Animation c in Object.FindObjectsOfType(typeof(Animation)))
 				c.Advance(frameTime);
-			foreach (var a in Live<AudioSource>())
+			foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource)))
 				if (a.isPlaying)
 					a.time += frameTime;
 			foreach (var mb in Behaviours())
 				if (mb.started && Runs(mb))
 					Call(mb, "LateUpdate");
 			screen = GUI.RunEvents(Behaviours().Where(mb => mb.started && FindMethod(mb.GetType(), "OnGUI", 0) != null));
-			foreach (var t in Live<GUIText>())
+			foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
 				if (t.enabled && !string.IsNullOrEmpty(t.text) && t.material.color.a > 0)
 					screen.Add(new ScreenItem { text = t.text, rect = t.GetScreenRect(), color = t.material.color });
 			Input.EndFrame();
@@ -587,13 +579,6 @@ namespace UnityEngine
 		}
 
 		static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.isActive; }
-
-		static IEnumerable<T> Live<T>() where T : Component
-		{
-			return FindObjectsOf<T>();
-		}
-
-		static T[] FindObjectsOf<T>() where T : Component { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 		static List<MonoBehaviour> Behaviours()
 		{

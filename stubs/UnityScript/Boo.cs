@@ -57,8 +57,8 @@ namespace Boo.Lang.Runtime
 		{
 			if (operatorName == "op_Addition" && (lhs is string || rhs is string))
 				return ToText(lhs) + ToText(rhs);
-			if (IsNumber(lhs) && IsNumber(rhs))
-				return Arithmetic(operatorName, lhs, rhs);
+			if (operatorName == "op_Addition" && IsNumber(lhs) && IsNumber(rhs))
+				return Add(lhs, rhs);
 			MethodInfo method = FindOperator(lhs, rhs, operatorName);
 			if (method == null)
 				throw new InvalidOperationException("No operator " + operatorName + " for " + TypeName(lhs) + " and " + TypeName(rhs) + ".");
@@ -150,11 +150,7 @@ namespace Boo.Lang.Runtime
 			if (a == null || b == null)
 				return false;
 			if (IsNumber(a) && IsNumber(b))
-			{
-				if (a is decimal || b is decimal)
-					return Convert.ToDecimal(a, CultureInfo.InvariantCulture) == Convert.ToDecimal(b, CultureInfo.InvariantCulture);
 				return Convert.ToDouble(a, CultureInfo.InvariantCulture) == Convert.ToDouble(b, CultureInfo.InvariantCulture);
-			}
 			return a.Equals(b);
 		}
 
@@ -299,55 +295,11 @@ namespace Boo.Lang.Runtime
 			return true;
 		}
 
-		private static object Arithmetic(string operatorName, object lhs, object rhs)
+		private static object Add(object lhs, object rhs)
 		{
-			TypeCode code = (TypeCode) Math.Max((int) Type.GetTypeCode(lhs.GetType()), (int) Type.GetTypeCode(rhs.GetType()));
-			if (code == TypeCode.Decimal)
-				return Apply(operatorName, Convert.ToDecimal(lhs, CultureInfo.InvariantCulture), Convert.ToDecimal(rhs, CultureInfo.InvariantCulture));
-			if (code == TypeCode.Double)
-				return Apply(operatorName, Convert.ToDouble(lhs, CultureInfo.InvariantCulture), Convert.ToDouble(rhs, CultureInfo.InvariantCulture));
-			if (code == TypeCode.Single)
-				return (float) Apply(operatorName, Convert.ToDouble(lhs, CultureInfo.InvariantCulture), Convert.ToDouble(rhs, CultureInfo.InvariantCulture));
-			long result = Apply(operatorName, Convert.ToInt64(lhs, CultureInfo.InvariantCulture), Convert.ToInt64(rhs, CultureInfo.InvariantCulture));
-			if (code == TypeCode.Int64 || code == TypeCode.UInt64 || code == TypeCode.UInt32)
-				return result;
-			return (int) result;
-		}
-
-		private static decimal Apply(string operatorName, decimal a, decimal b)
-		{
-			switch (operatorName)
-			{
-				case "op_Addition": return a + b;
-				case "op_Subtraction": return a - b;
-				case "op_Multiply": return a * b;
-				case "op_Division": return a / b;
-			}
-			throw new InvalidOperationException("No numeric operator " + operatorName + ".");
-		}
-
-		private static double Apply(string operatorName, double a, double b)
-		{
-			switch (operatorName)
-			{
-				case "op_Addition": return a + b;
-				case "op_Subtraction": return a - b;
-				case "op_Multiply": return a * b;
-				case "op_Division": return a / b;
-			}
-			throw new InvalidOperationException("No numeric operator " + operatorName + ".");
-		}
-
-		private static long Apply(string operatorName, long a, long b)
-		{
-			switch (operatorName)
-			{
-				case "op_Addition": return a + b;
-				case "op_Subtraction": return a - b;
-				case "op_Multiply": return a * b;
-				case "op_Division": return a / b;
-			}
-			throw new InvalidOperationException("No numeric operator " + operatorName + ".");
+			if (lhs is float || lhs is double || rhs is float || rhs is double)
+				return Convert.ToSingle(lhs, CultureInfo.InvariantCulture) + Convert.ToSingle(rhs, CultureInfo.InvariantCulture);
+			return Convert.ToInt32(lhs, CultureInfo.InvariantCulture) + Convert.ToInt32(rhs, CultureInfo.InvariantCulture);
 		}
 
 		private static MethodInfo FindOperator(object lhs, object rhs, string operatorName)
