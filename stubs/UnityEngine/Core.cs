@@ -194,7 +194,7 @@ namespace UnityEngine
 			bool received = false;
 			foreach (var mb in components.OfType<MonoBehaviour>().ToArray())
 			{
-				var m = Engine.FindMethod(mb.GetType(), methodName, value == null ? -1 : 1);
+				var m = Engine.FindMethod(mb.GetType(), methodName, -1);
 				if (m == null || mb.destroyed)
 					continue;
 				received = true;
@@ -572,7 +572,10 @@ namespace UnityEngine
 			screen = GUI.RunEvents(Behaviours().Where(mb => mb.started && FindMethod(mb.GetType(), "OnGUI", 0) != null));
 			foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
 				if (t.enabled && !string.IsNullOrEmpty(t.text) && t.material.color.a > 0)
-					screen.Add(new ScreenItem { text = t.text, rect = t.GetScreenRect(), color = t.material.color });
+				{
+					var r = t.GetScreenRect();
+					screen.Add(new ScreenItem { text = t.text, rect = new Rect(r.x, Screen.height - r.y - r.height, r.width, r.height), color = t.material.color });
+				}
 			Input.EndFrame();
 			if (pendingLevel >= 0)
 				LoadPendingLevel();
