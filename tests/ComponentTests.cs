@@ -15,14 +15,6 @@ public class SteerLog : MonoBehaviour
 
 public class ComponentTests : Harness
 {
-	readonly string dir = Directory.CreateTempSubdirectory("components").FullName;
-
-	public override void Dispose()
-	{
-		Directory.Delete(dir, true);
-		base.Dispose();
-	}
-
 	static XMLNode[] Nodes(XMLNode node) { return (XMLNode[])node.children.ToBuiltin(typeof(XMLNode)); }
 
 	static Text Label(string text, Vector3 at)
@@ -68,8 +60,8 @@ public class ComponentTests : Harness
 		XML.BlendNodeChildren(quiz, 10);
 		Assert.Equal(q.OrderBy(n => n.GetHashCode()), Nodes(quiz).OrderBy(n => n.GetHashCode()));
 
-		File.WriteAllText(Path.Combine(dir, "url.xml"), "<other/>");
-		Application.dataPath = dir;
+		File.WriteAllText(Path.Combine(Dir, "url.xml"), "<other/>");
+		Application.dataPath = Dir;
 		Dispatcher.xml.LoadFrom = XMLLoadFrom.URL;
 		Dispatcher.xml.URL = "url.xml";
 		Host("Dispatcher.xml.Load()");
@@ -207,8 +199,8 @@ public class ComponentTests : Harness
 	[Fact]
 	public void Job27_ExternalTextures()
 	{
-		Application.dataPath = dir;
-		Application.CaptureScreenshot(Path.Combine(dir, "photo.png"));
+		Application.dataPath = Dir;
+		Application.CaptureScreenshot(Path.Combine(Dir, "photo.png"));
 		var board = Make("Board", typeof(MeshRenderer));
 		var material = board.renderer.material;
 		material.mainTexture = new Texture2D(4, 4);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -28,8 +29,18 @@ public abstract class Harness : IDisposable
 		Program.Setup(AppContext.BaseDirectory);
 	}
 
+	string dir;
+
+	/// <summary>A scratch folder for the test's files, removed afterwards.</summary>
+	protected string Dir { get { return dir ?? (dir = Directory.CreateTempSubdirectory("player").FullName); } }
+
 	/// <summary>A script exception that the engine caught and logged fails the test.</summary>
-	public virtual void Dispose() { Assert.Empty(Engine.errors); }
+	public void Dispose()
+	{
+		if (dir != null)
+			Directory.Delete(dir, true);
+		Assert.Empty(Engine.errors);
+	}
 
 	/// <summary>Runs host lines: page script, or ':' commands as the example host reads them.</summary>
 	protected static void Host(params string[] lines)

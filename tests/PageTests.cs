@@ -6,13 +6,6 @@ using Xunit;
 
 public class PageTests : Harness
 {
-	static string TempDir()
-	{
-		var dir = Path.Combine(Path.GetTempPath(), "pagetests-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		return dir;
-	}
-
 	static void Write(string dir, string file, string text)
 	{
 		var path = Path.Combine(dir, file);
@@ -45,7 +38,7 @@ public class PageTests : Harness
 		int ready = Engine.externalEvals.FindIndex(e => e.Contains("OnReady()"));
 		Assert.InRange(Engine.externalEvals.FindIndex(e => e.Contains("OnBeforeReady(true)")), 0, ready - 1);
 
-		var dir = TempDir();
+		var dir = Dir;
 		Write(dir, "data.xml", "<root><item name=\"x\"/></root>");
 		Engine.RegisterLevel("Ext", () => {
 			new GameObject("Main Audio Listener", typeof(AudioListener));
@@ -148,7 +141,7 @@ public class PageTests : Harness
 	[Fact]
 	public void Job05_LanguagesAndExternals()
 	{
-		var dir = TempDir();
+		var dir = Dir;
 		Application.dataPath = dir;
 		Write(dir, "languages/en/data.xml", "<en/>");
 		Write(dir, "languages/de/data.xml", "<de/>");
@@ -290,7 +283,7 @@ public class PageTests : Harness
 		Assert.Null(RenderSettings.skybox);
 		r.SetSkyboxVisible(true);
 		Assert.NotNull(RenderSettings.skybox);
-		var shot = Path.Combine(TempDir(), "shot.png");
+		var shot = Path.Combine(Dir, "shot.png");
 		r.CaptureScreenshot(shot);
 		Assert.True(File.Exists(shot));
 	}
