@@ -154,16 +154,14 @@ namespace UnityEngine
 	/// <summary>Moves its transform; the stand-in world has a floor at y = 0 that it does not pass.</summary>
 	public sealed class CharacterController : Collider
 	{
-		public bool isGrounded;
-
 		public CollisionFlags Move(Vector3 motion)
 		{
 			var p = transform.position + motion;
-			isGrounded = p.y <= 0;
-			if (isGrounded)
+			bool grounded = p.y <= 0;
+			if (grounded)
 				p.y = 0;
 			transform.position = p;
-			return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
+			return grounded ? CollisionFlags.Below : CollisionFlags.None;
 		}
 	}
 
