@@ -180,9 +180,10 @@ public class ObjectGuiTests : Harness
 		var anim = Door();
 		var music = Music();
 		Texture2D play = new Texture2D(16, 16), pause = new Texture2D(16, 16);
+		Woken<Window>(p => { p.ID = 5; });
 		Woken<AnimationPlayer>(b => { b.playButton = play; b.pauseButton = pause; b.animations = new[] { anim }; b.sounds = new[] { music }; });
 		Host(":frames 70", ":mouse 500 30");
-		Assert.Equal(new[] { "0:01", "/", "0:02" }, Texts);
+		Assert.Equal(new[] { "0:01", "/", "0:02" }, Texts.Skip(2));
 		Assert.Equal(new Rect(316, 723, 16, 16), Drawn(pause).rect);
 		Assert.True(music.isPlaying);
 		Assert.False(CameraGetsMouse);
@@ -192,12 +193,12 @@ public class ObjectGuiTests : Harness
 		Assert.Equal(1f, anim["open"].time);
 		Assert.Equal(1f, music.time);
 		Host(":mouse 320 38 Fire1", ":mouse 320 38", ":frames 90");
-		Assert.Equal(new[] { "0:02", "/", "0:02" }, Texts);
+		Assert.Equal(new[] { "0:02", "/", "0:02" }, Texts.Skip(2));
 		Assert.Contains(Engine.screen, i => i.texture == play);
 		Assert.False(music.isPlaying);
 		Host(":mouse 100 700", ":frames 240", ":mouse 320 38");
 		Assert.True(CameraGetsMouse);
-		Assert.All(Engine.screen, i => Assert.Equal(0f, i.color.a));
+		Assert.All(Engine.screen.Skip(2), i => Assert.Equal(0f, i.color.a));
 	}
 
 	[Fact]

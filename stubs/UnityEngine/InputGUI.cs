@@ -263,6 +263,10 @@ namespace UnityEngine
 				clientRect = dragged;
 			var rect = clientRect;
 			windows.Add(() => {
+				// A mouse event reaches only the window under the pointer, or the one being dragged.
+				var e = Event.current;
+				if ((e.type == EventType.MouseDown || e.type == EventType.MouseDrag || e.type == EventType.MouseUp) && !rect.Contains(e.screenMouse) && draggedWindow != id)
+					return;
 				offset = new Vector2(0, 0);
 				groups.Clear();
 				if (!string.IsNullOrEmpty(text))
