@@ -197,14 +197,14 @@ public class AnimationPlayer :  MonoBehaviour {
 		// Camera gets mouse input unless the pointer is within the offset margin around the
 		// window; a faded window never blocks it.
 		bool ret = (!(new Rect((this.currentRect.x - ((float) this.horzOffset)), (this.currentRect.y - ((float) this.vertOffset)), (this.currentRect.width + (((float) this.horzOffset) * 2f)), (this.currentRect.height + (((float) this.vertOffset) * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		if (!(ret)) {
+			CameraControl.lastWindowID = this.ID;
+		}
 		// Another window already holds the mouse, so this one must not hand it back to the camera.
 		if ((!(camControl.receiveMouseEvents) && ((CameraControl.lastWindowID != this.ID) && (CameraControl.lastWindowID != -99999)))) {
 			ret = false;
 		}
 		camControl.receiveMouseEvents = ret;
-		if (!(camControl.receiveMouseEvents)) {
-			CameraControl.lastWindowID = this.ID;
-		}
 	}
 	
 	private void WindowFunc (int windowID) {

@@ -197,13 +197,13 @@ public class AnimationPlayerList :  MonoBehaviour {
 			this.ResetAlpha();
 		}
 		bool ret = (!(new Rect((this.currentRect.x - ((float) this.horzOffset)), (this.currentRect.y - ((float) this.vertOffset)), (this.currentRect.width + (((float) this.horzOffset) * 2f)), (this.currentRect.height + (((float) this.vertOffset) * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		if (!(ret)) {
+			CameraControl.lastWindowID = this.ID;
+		}
 		if ((!(camControl.receiveMouseEvents) && ((CameraControl.lastWindowID != this.ID) && (CameraControl.lastWindowID != -99999)))) {
 			ret = false;
 		}
 		camControl.receiveMouseEvents = ret;
-		if (!(camControl.receiveMouseEvents)) {
-			CameraControl.lastWindowID = this.ID;
-		}
 	}
 	
 	private void WindowFunc (int windowID) {

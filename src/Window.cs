@@ -114,15 +114,15 @@ public class Window : MonoBehaviour
 		// take clicks just outside the border.
 		Rect rect = new Rect (currentRect.x - horzOffset, currentRect.y - vertOffset, currentRect.width + horzOffset * 2, currentRect.height + vertOffset * 2);
 		bool receiveMouseEvents = !rect.Contains (Event.current.mousePosition);
+		if (!receiveMouseEvents) {
+			CameraControl.lastWindowID = ID;
+		}
 		// Another window holding the mouse keeps the camera blocked even if the pointer is outside
 		// this panel.
 		if (!activeCameraControl.receiveMouseEvents && CameraControl.lastWindowID != ID && CameraControl.lastWindowID != -99999) {
 			receiveMouseEvents = false;
 		}
 		activeCameraControl.receiveMouseEvents = receiveMouseEvents;
-		if (!receiveMouseEvents) {
-			CameraControl.lastWindowID = ID;
-		}
 	}
 
 	private void WindowFunc (int windowID)

@@ -121,13 +121,13 @@ public class WindowMap : MonoBehaviour
 		currentRect = GUI.Window (ID, currentRect, WindowFunc, title);
 		Rect rect = new Rect (currentRect.x - horzOffset, currentRect.y - vertOffset, currentRect.width + horzOffset * 2, currentRect.height + vertOffset * 2);
 		bool receiveMouseEvents = !rect.Contains (Event.current.mousePosition);
+		if (!receiveMouseEvents) {
+			CameraControl.lastWindowID = ID;
+		}
 		if (!activeCameraControl.receiveMouseEvents && CameraControl.lastWindowID != ID && CameraControl.lastWindowID != -99999) {
 			receiveMouseEvents = false;
 		}
 		activeCameraControl.receiveMouseEvents = receiveMouseEvents;
-		if (!receiveMouseEvents) {
-			CameraControl.lastWindowID = ID;
-		}
 	}
 
 	private void WindowFunc (int windowID)

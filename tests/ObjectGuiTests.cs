@@ -201,6 +201,24 @@ public class ObjectGuiTests : Harness
 		Assert.All(Engine.screen.Skip(2), i => Assert.Equal(0f, i.color.a));
 	}
 
+	/// <summary>With two panels, the pointer over either blocks the camera and over neither gives it back.</summary>
+	[Fact]
+	public void TwoPanels_GiveCameraTheMouseWhenPointerLeavesBoth()
+	{
+		var anim = Door();
+		Woken<Window>(p => { p.ID = 5; });
+		Woken<AnimationPlayer>(b => { b.playButton = b.pauseButton = new Texture2D(16, 16); b.animations = new[] { anim }; });
+		var camera = Cams.GetCamera(0).transform;
+		foreach (var over in new[] { ":mouse 320 38", ":mouse 100 700" }) {
+			Host(over);
+			Assert.False(CameraGetsMouse);
+			Host(":mouse 500 400");
+			Assert.True(CameraGetsMouse);
+		}
+		Host(":mouse 500 400 Fire1", ":mouse 600 400 Fire1", ":mouse 600 400");
+		Assert.True(Mathf.DeltaAngle(0, camera.eulerAngles.y) > 0.5f);
+	}
+
 	[Fact]
 	public void Job22_AnimationPlayerList()
 	{
