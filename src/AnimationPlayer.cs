@@ -244,6 +244,8 @@ public class AnimationPlayer :  MonoBehaviour {
 		// Slider shows the longest animation's time; a user drag returns a different value, which
 		// the next check applies to all clips.
 		this.time = GUI.HorizontalSlider(new Rect((float) 128, (float) 14, ((float) minus), (float) 10), this.GetCurrentTime(), (float) 0, this.maxLength);
+		// Read right after the slider so SetCurrentTime knows whether the change came from the user.
+		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
 			this.SetCurrentTime();
 			this.lastTime = this.time;
@@ -266,9 +268,6 @@ public class AnimationPlayer :  MonoBehaviour {
 			}
 		}
 		GUI.EndGroup();
-		// Read after the slider so SetCurrentTime next frame knows whether the last change came
-		// from the user.
-		this.isGUIChanged = GUI.changed;
 		if (((this.draggable) && !(isFaded))) {
 			GUI.DragWindow();
 		}

@@ -239,6 +239,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 			minus = 20;
 		}
 		this.time = GUI.HorizontalSlider(new Rect((float) 128, (float) 14, ((float) minus), (float) 10), this.GetCurrentTime(), (float) 0, this.maxLength);
+		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
 			this.SetCurrentTime();
 			this.lastTime = this.time;
@@ -261,7 +262,6 @@ public class AnimationPlayerList :  MonoBehaviour {
 			}
 		}
 		GUI.EndGroup();
-		this.isGUIChanged = GUI.changed;
 		if (((this.draggable) && !(isFaded))) {
 			GUI.DragWindow();
 		}

@@ -201,6 +201,20 @@ public class ObjectGuiTests : Harness
 		Assert.All(Engine.screen.Skip(2), i => Assert.Equal(0f, i.color.a));
 	}
 
+	/// <summary>A seek while playing pauses the sound and, 1.5 s later, plays it on from the clips' time.</summary>
+	[Fact]
+	public void AnimationPlayer_SeekWhilePlayingResyncsSound()
+	{
+		var anim = Door(length: 4);
+		var music = Music();
+		Woken<AnimationPlayer>(b => { b.playButton = b.pauseButton = new Texture2D(16, 16); b.animations = new[] { anim }; b.sounds = new[] { music }; });
+		Host(":frames 150", ":mouse 569 30 Fire1", ":mouse 569 30");
+		Assert.False(music.isPlaying);
+		Host(":frames 100");
+		Assert.True(music.isPlaying);
+		Assert.Equal(anim["open"].time, music.time, 2);
+	}
+
 	/// <summary>With two panels, the pointer over either blocks the camera and over neither gives it back.</summary>
 	[Fact]
 	public void TwoPanels_GiveCameraTheMouseWhenPointerLeavesBoth()
