@@ -250,7 +250,8 @@ public class Anaglyph : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The parameters are overwritten locally, and the fields are never assigned here.
+	/// A camera control's anaglyph distances, when there is one, take the place of the values
+	/// passed in, as in Activate and the reset key.
 	/// </summary>
 	public virtual void SetDistances(float eyeDistance, float focalDistance)
 	{
@@ -259,6 +260,8 @@ public class Anaglyph : MonoBehaviour
 			eyeDistance = cameraControl.anaglyph.eyeDistance;
 			focalDistance = cameraControl.anaglyph.focalDistance;
 		}
+		this.eyeDistance = eyeDistance;
+		this.focalDistance = focalDistance;
 	}
 
 	public virtual void Main()

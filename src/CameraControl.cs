@@ -289,6 +289,10 @@ public class CameraControl : MonoBehaviour {
 		if(Vector3.Distance(transform.position, flyEndSpot.position) < 0.001f) {
 			smoothTime = 0;
 			isCameraFlying = false;
+			// The orbit state is rebuilt from the end pose, so Controllable does not jump back.
+			x = desiredX = transform.eulerAngles.y;
+			y = desiredY = transform.eulerAngles.x;
+			currentDistance = desiredDistance = Vector3.Distance(transform.position, target.position);
 		}
 	}
 

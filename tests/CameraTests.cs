@@ -217,6 +217,10 @@ public class CameraTests : Harness
 		Host(":keys O", ":keys K", ":keys O", ":keys I");
 		Assert.Contains("Anaglyph.js --- eyeDistance : 0.025  ---  focalDistance : 6.500", Engine.logs);
 		Assert.Equal("Anaglyph.js --- eyeDistance : 0.035  ---  focalDistance : 6.500", Engine.logs.Last());
+		Host(":keys P");
+		((Anaglyph)control.GetComponent(typeof(Anaglyph))).SetDistances(0.1f, 3);
+		Host(":frames 1");
+		Assert.Equal(0.07f, Vector3.Distance(left.transform.position, right.transform.position), 3);
 		Cams.AdjustAnaglyphSize(512, 256);
 		Assert.Equal(512, left.camera.targetTexture.width);
 		Cams.SetAnaglyph(false);
@@ -272,6 +276,12 @@ public class CameraTests : Harness
 		Host(":frames 30");
 		Assert.True(Sent("OnCameraChange('Orbit 2', 'Orbit 2')"));
 		Near(new Vector3(10, 5, 0), other.transform.position);
+		var spot = new GameObject("Spot").transform;
+		spot.position = new Vector3(0, 8, -12);
+		other.FlyTo(spot, Cams.GetCameraControl(0).target, other.camera.fieldOfView, other.shadowDistance, other.camera.cullingMask, false);
+		Host(":frames 60");
+		Assert.False(other.isCameraFlying);
+		Near(spot.position, other.transform.position);
 	}
 
 	[Fact]
