@@ -203,7 +203,7 @@ public class Dispatcher : MonoBehaviour, UnityScript.Scripting.IEvaluationDomain
 		{
 			_context.result = null;
 			if (RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(int)) || RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(float)))
-				_context.result = _context.r;
+				_context.result = ((IFormattable) _context.r).ToString(null, System.Globalization.CultureInfo.InvariantCulture);
 			else if (RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(bool)))
 				_context.result = RuntimeServices.ToBool(_context.r) ? "true" : "false";
 			else

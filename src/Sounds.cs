@@ -91,9 +91,9 @@ public class Sounds : MonoBehaviour
 		var audioListener = (AudioListener) Utils.MainAudioListener().GetComponent(typeof(AudioListener));
 		if (audioListener)
 		{
-			// Each call overwrites the saved level, so Unmute restores whatever was current at the
-			// latest Mute.
-			origVolume = AudioListener.volume;
+			// A repeated Mute finds the volume at 0 and keeps the saved level for Unmute.
+			if (AudioListener.volume > 0)
+				origVolume = AudioListener.volume;
 			AudioListener.volume = 0;	
 		}	
 	}

@@ -11,8 +11,8 @@ public class TestMode : MonoBehaviour
 	private string				  commandLineString;
 	private bool				  commandLineVisible;
 	/// <summary>
-	/// Index into commands for history browsing. It points at the newest entry after each executed
-	/// command.
+	/// Index into commands for history browsing. It points just past the newest entry after each
+	/// executed command.
 	/// </summary>
 	private int					  commandNum;
 	private Array				  commands;
@@ -158,8 +158,8 @@ public class TestMode : MonoBehaviour
 		if (commandLineString != string.Empty)
 		{
 			commands.Push(commandLineString);
-			// After 3 commands commandNum is 2, so the first Up shows commands[1].
-			commandNum = commands.length - 1;
+			// After 3 commands commandNum is 3, so the first Up shows the latest, commands[2].
+			commandNum = commands.length;
 			Dispatcher.Execute(commandLineString);
 		}
 	}

@@ -91,6 +91,8 @@ public class PageTests : Harness
 		Assert.Equal(0, Cams.activeCameraIndex);
 		Host(":keys Tab");
 		Assert.Equal("Dispatcher.cameras.Switch(1)", Line());
+		Host(":type x", ":keys UpArrow");
+		Assert.Equal("Dispatcher.cameras.Switch(1)", Line());
 		Host(":mouse 505 29 Fire1", ":mouse 505 29");
 		Assert.False(OnScreen("Command line"));
 		Assert.Equal(1, Cams.activeCameraIndex);
@@ -196,6 +198,7 @@ public class PageTests : Harness
 		s.SetVolume("@Band", 0.25f);
 		Assert.Equal(0.25f, s.GetVolume("Drum"));
 		s.SetAudioListenerVolume(0.5f);
+		s.Mute();
 		s.Mute();
 		Assert.Equal(0f, s.GetAudioListenerVolume());
 		s.Unmute();
