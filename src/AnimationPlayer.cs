@@ -306,6 +306,9 @@ public class AnimationPlayer :  MonoBehaviour {
 	public void GetLongestAnimation () {
 		for (int i = 0; i < this.animations.Length; ++i)
 		{
+			if (!(this.animations[i])) {
+				continue;
+			}
 			if ((bool) longestAnimation) {
 				// Keeps the first of equal lengths; only a strictly longer clip replaces it.
 				if (!((this.longestAnimation[this.longestAnimation.clip.name].length) >= (this.animations[i][this.animations[i].clip.name].length))) {
@@ -337,6 +340,8 @@ public class AnimationPlayer :  MonoBehaviour {
 	}
 	
 	public void ResetSounds () {
+		// A pending resync would start the stopped sounds again.
+		CancelInvoke();
 		for (int i = 0; i < this.sounds.Length; ++i)
 		{
 			if (!(!(this.sounds[i]))) {

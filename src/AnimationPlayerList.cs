@@ -303,6 +303,9 @@ public class AnimationPlayerList :  MonoBehaviour {
 		if ((this.animationList.Length > 0)) {
 			for (int i = 0; i < this.animationList[animationIndex].animations.Length; ++i)
 			{
+				if (!(this.animationList[animationIndex].animations[i])) {
+					continue;
+				}
 				if ((bool) longestAnimation) {
 					if (!((this.longestAnimation[this.longestAnimation.clip.name].length) >= (this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].length))) {
 						this.longestAnimation = this.animationList[animationIndex].animations[i];
@@ -336,7 +339,9 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public void ResetSounds () {
-		// Stops sounds of all sets so audio from a previously selected set does not keep playing.
+		// Stops sounds of all sets so audio from a previously selected set does not keep playing,
+		// and drops a pending resync so it cannot start them again.
+		CancelInvoke();
 		for (int j = 0; j < this.animationList.Length; ++j)
 		{
 			for (int i = 0; i < this.animationList[j].sounds.Length; ++i)

@@ -219,7 +219,7 @@ public class WindowMap : MonoBehaviour
 		if (num <= mapWidth * 0.5f / mapScale) {
 			// The GUI matrix is saved and restored so the rotation touches only this blip.
 			Matrix4x4 matrix = GUI.matrix;
-			float angle = transform.rotation.eulerAngles.y;
+			float angle = go.transform.rotation.eulerAngles.y;
 			Vector2 pivot = new Vector2 (mapCenter.x + num4, mapCenter.y + num5);
 			GUIUtility.RotateAroundPivot (angle, pivot);
 			// Blips are 15 pixels square and centered on their point.

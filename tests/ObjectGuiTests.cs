@@ -181,7 +181,7 @@ public class ObjectGuiTests : Harness
 		var music = Music();
 		Texture2D play = new Texture2D(16, 16), pause = new Texture2D(16, 16);
 		Woken<Window>(p => { p.ID = 5; });
-		Woken<AnimationPlayer>(b => { b.playButton = play; b.pauseButton = pause; b.animations = new[] { anim }; b.sounds = new[] { music }; });
+		Woken<AnimationPlayer>(b => { b.playButton = play; b.pauseButton = pause; b.animations = new[] { null, anim }; b.sounds = new[] { music }; });
 		Host(":frames 70", ":mouse 500 30");
 		Assert.Equal(new[] { "0:01", "/", "0:02" }, Texts.Skip(2));
 		Assert.Equal(new Rect(316, 723, 16, 16), Drawn(pause).rect);
@@ -258,5 +258,10 @@ public class ObjectGuiTests : Harness
 		Assert.InRange(second["open"].time, 0.4f, 0.6f);
 		Assert.True(music.isPlaying);
 		Assert.Equal(second["open"].time, music.time, 2);
+		Host(":mouse 569 30 Fire1", ":mouse 569 30");
+		Assert.False(music.isPlaying);
+		bar.SetWindowVisible(false);
+		Host(":frames 100");
+		Assert.False(music.isPlaying);
 	}
 }
