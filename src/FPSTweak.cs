@@ -35,7 +35,8 @@ public class FPSTweak : MonoBehaviour {
 	
 	/// <summary>
 	/// Records each light's, water's and camera's original settings once. Medium and High restore
-	/// from these tables, so only objects present at this point have recorded values.
+	/// from these tables, so only objects present at this point have recorded values; lights and
+	/// waters added later keep their current settings there.
 	/// </summary>
 	public void Awake()
 	{
@@ -277,6 +278,8 @@ public class FPSTweak : MonoBehaviour {
 		{
 			foreach (Water origWater in FindObjectsOfType(typeof(Water)))
 			{
+				if (!origWaters.Contains(origWater))
+					continue;
 				// Modes above Reflective are clamped down to Reflective, and lower modes keep
 				// their recorded value. This relies on the enum's declared order.
 				if(((OrigWaterSettings)origWaters[origWater]).waterMode > Water.WaterMode.Reflective)
@@ -292,6 +295,8 @@ public class FPSTweak : MonoBehaviour {
 		{
 			foreach (Light origLight in FindObjectsOfType(typeof(Light)))
 			{
+				if (!origLights.Contains(origLight))
+					continue;
 				origLight.shadows = ((OrigLightSettings)origLights[origLight]).shadows;
 				origLight.renderMode = ((OrigLightSettings)origLights[origLight]).renderMode;
 			}
@@ -319,6 +324,8 @@ public class FPSTweak : MonoBehaviour {
 		{
 			foreach (Water origWater in FindObjectsOfType(typeof(Water)))
 			{
+				if (!origWaters.Contains(origWater))
+					continue;
 				origWater.m_WaterMode = ((OrigWaterSettings)origWaters[origWater]).waterMode;
 			}
 		}
@@ -327,6 +334,8 @@ public class FPSTweak : MonoBehaviour {
 		{
 			foreach (Light origLight in FindObjectsOfType(typeof(Light)))
 			{
+				if (!origLights.Contains(origLight))
+					continue;
 				origLight.shadows = ((OrigLightSettings)origLights[origLight]).shadows;
 				origLight.renderMode = ((OrigLightSettings)origLights[origLight]).renderMode;
 			}

@@ -38,6 +38,7 @@ public class XML : MonoBehaviour
 			// still holding that root sees no children.
 			node.children.length = 0;
 			node = null;
+			loaded = false;
 		}
 		// Resources wins only when a resource name is set; URL loading needs both the URL mode and
 		// a non-empty URL, otherwise nothing loads.
@@ -55,7 +56,7 @@ public class XML : MonoBehaviour
 			{
 				return;
 			}
-			// The URL load finishes on a later frame, so loaded stays as it was until the download
+			// The URL load finishes on a later frame, so loaded stays false until the download
 			// succeeds.
 			StartCoroutine_Auto(LoadXMLFromWWW(URL));
 		}

@@ -59,6 +59,9 @@ public class ComponentTests : Harness
 		Assert.Equal(3, Nodes(XML.GetRandomNodes(quiz, 5)).Distinct().Count());
 		XML.BlendNodeChildren(quiz, 10);
 		Assert.Equal(q.OrderBy(n => n.GetHashCode()), Nodes(quiz).OrderBy(n => n.GetHashCode()));
+		Dispatcher.xml.resourceName = "missing";
+		Host("Dispatcher.xml.Load()");
+		Assert.False(XML.loaded);
 
 		File.WriteAllText(Path.Combine(Dir, "url.xml"), "<other/>");
 		Application.dataPath = Dir;
@@ -167,6 +170,8 @@ public class ComponentTests : Harness
 		Assert.Equal(Water.WaterMode.Simple, water.m_WaterMode);
 		Assert.Equal(QualityLevel.Fast, QualitySettings.currentLevel);
 		Assert.Equal(30, QualitySettings.shadowDistance);
+		Host("Dispatcher.fpstweak.SetDetail(PerformanceSettings.High)", ":frames 1");
+		Assert.Equal("'High'", Eval("Dispatcher.fpstweak.GetDetail()"));
 	}
 
 	[Theory]
