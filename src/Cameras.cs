@@ -20,21 +20,20 @@ public class Cameras : MonoBehaviour
     /// </summary>
     public virtual void Awake()
     {
-        cameraNavigator = ((GameObject) Instantiate(Resources.Load(PREFAB_NAVIGATOR)));
+        cameraNavigator = (GameObject) Instantiate(Resources.Load(PREFAB_NAVIGATOR));
         cameraNavigator.name = CAMERA_NAVIGATOR;
         cameraNavigator.transform.parent = Utils.MainTemporary().transform;
     }
 
     public virtual void Start()
     {
-        var self = this;
         if (IsCameraValid(activeCameraIndex))
         {
-            self.EnableCamera(activeCameraIndex);
+            EnableCamera(activeCameraIndex);
         }
         if (anaglyph)
         {
-            self.AttachAnaglyph(activeCameraIndex);
+            AttachAnaglyph(activeCameraIndex);
         }
         // Until this flag clears, EnableCamera skips the shadow distance call, so the first
         // activation leaves shadow settings as they are.
@@ -43,12 +42,11 @@ public class Cameras : MonoBehaviour
 
     private void EnableCamera(int cameraIndex)
     {
-        var self = this;
         if (IsCameraValid(cameraIndex))
         {
             // Every camera is disabled first, so only one camera renders at a time, and the
             // navigator is hidden before being shown again.
-            self.DisableAllCamera();
+            DisableAllCamera();
             Camera camera = GetCamera(cameraIndex);
             CameraControl control = GetCameraControl(cameraIndex);
             camera.enabled = true;
@@ -88,10 +86,9 @@ public class Cameras : MonoBehaviour
 
     private void DisableAllCamera()
     {
-        var self = this;
         for (int i = 0; i < ad.Length; ++i)
         {
-            self.DisableCamera(i);
+            DisableCamera(i);
         }
     }
 
@@ -101,7 +98,7 @@ public class Cameras : MonoBehaviour
         // _IsDeferredRender. The cost grows with scene size.
         foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType(typeof(Renderer)))
         {
-            if ((((bool) renderer) && renderer.materials.Length > 0))
+            if (renderer && renderer.materials.Length > 0)
             {
                 for (int i = 0; i < renderer.materials.Length; ++i)
                 {
@@ -116,16 +113,15 @@ public class Cameras : MonoBehaviour
 
     public virtual void SetShaderDeferredActive()
     {
-        var self = this;
         // Anaglyph rendering forces the deferred shader branch whatever path the camera actually
         // uses.
         if (anaglyph)
         {
-            self.SetShaderDeferred(true);
+            SetShaderDeferred(true);
         }
         else
         {
-            self.SetShaderDeferred(GetCamera(activeCameraIndex).actualRenderingPath == RenderingPath.DeferredLighting);
+            SetShaderDeferred(GetCamera(activeCameraIndex).actualRenderingPath == RenderingPath.DeferredLighting);
         }
     }
 
@@ -243,13 +239,12 @@ public class Cameras : MonoBehaviour
     /// </summary>
     public virtual void Update()
     {
-        var self = this;
         if (((_flyingMode > 0) && !GetActiveCameraControl().isCameraFlying))
         {
             switch (_flyingMode)
             {
                 case 1:
-                    self.EnableCamera(activeCameraIndex);
+                    EnableCamera(activeCameraIndex);
                     // A return to origin reports the same camera as both old and new.
                     Dispatcher.DispatchCameraChange(GetActiveCameraName(), GetActiveCameraName());
                     break;
@@ -257,11 +252,11 @@ public class Cameras : MonoBehaviour
                     Dispatcher.DispatchCameraChange(GetActiveCameraName(), GetCameraName(_newCameraIndex));
                     if (anaglyph)
                     {
-                        self.DetachAnaglyph(activeCameraIndex);
-                        self.AttachAnaglyph(_newCameraIndex);
+                        DetachAnaglyph(activeCameraIndex);
+                        AttachAnaglyph(_newCameraIndex);
                     }
                     activeCameraIndex = _newCameraIndex;
-                    self.EnableCamera(activeCameraIndex);
+                    EnableCamera(activeCameraIndex);
                     GetActiveCameraControl().ResetCamera();
                     break;
             }
@@ -365,7 +360,6 @@ public class Cameras : MonoBehaviour
 
     public virtual void Switch(int newCameraIndex)
     {
-        var self = this;
         if ((IsCameraValid(activeCameraIndex) && IsCameraValid(newCameraIndex)))
         {
             Dispatcher.DispatchBeforeCameraChange(GetActiveCameraName(), GetCameraName(newCameraIndex));
@@ -381,11 +375,11 @@ public class Cameras : MonoBehaviour
             Dispatcher.DispatchCameraChange(GetActiveCameraName(), GetCameraName(newCameraIndex));
             if ((anaglyph && (activeCameraIndex != newCameraIndex)))
             {
-                self.DetachAnaglyph(activeCameraIndex);
-                self.AttachAnaglyph(newCameraIndex);
+                DetachAnaglyph(activeCameraIndex);
+                AttachAnaglyph(newCameraIndex);
             }
             activeCameraIndex = newCameraIndex;
-            self.EnableCamera(activeCameraIndex);
+            EnableCamera(activeCameraIndex);
             // This resets the previously active control, fetched before the index changed, leaving
             // it at its default pose for next time.
             activeControl.ResetCamera();
@@ -403,7 +397,6 @@ public class Cameras : MonoBehaviour
 
     public virtual void ResetCamera()
     {
-        var self = this;
         if (IsCameraValid(activeCameraIndex))
         {
             CameraControl activeControl = GetActiveCameraControl();
@@ -416,11 +409,11 @@ public class Cameras : MonoBehaviour
                 {
                     if (anaglyph)
                     {
-                        self.DetachAnaglyph(activeCameraIndex);
-                        self.AttachAnaglyph(_newCameraIndex);
+                        DetachAnaglyph(activeCameraIndex);
+                        AttachAnaglyph(_newCameraIndex);
                     }
                     activeCameraIndex = _newCameraIndex;
-                    self.EnableCamera(activeCameraIndex);
+                    EnableCamera(activeCameraIndex);
                 }
                 _flyingMode = 0;
                 _newCameraIndex = 0;
@@ -556,15 +549,14 @@ public class Cameras : MonoBehaviour
     /// </summary>
     public virtual void SetAnaglyph(bool active)
     {
-        var self = this;
         if (active)
         {
-            self.AttachAnaglyph(activeCameraIndex);
+            AttachAnaglyph(activeCameraIndex);
             anaglyph = true;
         }
         else
         {
-            self.DetachAnaglyph(activeCameraIndex);
+            DetachAnaglyph(activeCameraIndex);
             anaglyph = false;
         }
         SetShaderDeferredActive();

@@ -82,7 +82,6 @@ public class Line : MonoBehaviour
 	
 	public virtual void Update()
 	{
-		Line line = this;
 		Camera cam = Dispatcher.cameras.GetActiveCamera();
 		// Only drawn while the active camera's culling mask includes this object's layer; the "&
 		// 31" keeps the shift inside the 32 bits of the mask.
@@ -99,8 +98,8 @@ public class Line : MonoBehaviour
 			// Offsets are scaled by the ratio of current to first-seen distance, so a gap of 0.5
 			// seen first at distance 10 grows to 1.0 at distance 20. The reference distance is
 			// reset whenever the active camera changes.
-			Vector3 peakPosition = line.OffsetVector(transform.position, @base.@object.transform.position, peak.offset * peakDistance / PeakOrigDistance);
-			Vector3 basePosition = line.OffsetVector(@base.@object.transform.position, transform.position, @base.offset * baseDistance / BaseOrigDistance);
+			Vector3 peakPosition = OffsetVector(transform.position, @base.@object.transform.position, peak.offset * peakDistance / PeakOrigDistance);
+			Vector3 basePosition = OffsetVector(@base.@object.transform.position, transform.position, @base.offset * baseDistance / BaseOrigDistance);
 			LineRenderer.SetPosition(0, peakPosition); // Set endpoints
 			LineRenderer.SetPosition(1, basePosition);
 			// Width grows linearly with camera distance, so it stays roughly constant on screen: a
@@ -118,10 +117,10 @@ public class Line : MonoBehaviour
 				BaseSymbolObject.transform.position = basePosition;
 				BaseSymbolObject.transform.localScale = BaseOrigScale * baseDistance * 0.1f;
 			}
-			line.SetVisible(visible);
+			SetVisible(visible);
 		}
 		else
-			line.SetVisible(false);
+			SetVisible(false);
 	}
 	
 	public virtual void SetLineAlpha(float alpha)

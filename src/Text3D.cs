@@ -66,7 +66,6 @@ public class Text : MonoBehaviour
 	
 	public virtual void Update()
 	{
-		Text fe = this;
 		if (XML.node != null || text != string.Empty) // If text is set from XML, or text is set in inspector
 		{
 			if ((Dispatcher.cameras.GetActiveCamera().cullingMask >> (gameObject.layer & 31) & 1) == 1)
@@ -161,7 +160,7 @@ public class Text : MonoBehaviour
 				Color guiTextureColor = _guiTexture.color;
 				guiTextureColor.a = textureAlpha;
 				_guiTexture.color = guiTextureColor;
-				fe.SetVisible(visible);
+				SetVisible(visible);
 				// Attached lines and their end symbols take the text alpha, so they fade in and
 				// out with the label.
 				for (int i = 0; i < lines.Length; i++) // Fade lines along with text
@@ -174,10 +173,10 @@ public class Text : MonoBehaviour
 				}
 			}
 			else
-				fe.SetVisible(false);
+				SetVisible(false);
 		}
 		else
-			fe.SetVisible(false);
+			SetVisible(false);
 	}
 
 	private void SetVisible(bool textVisible)
