@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 using System.Collections;
 using UnityEngine;
 
@@ -60,7 +59,7 @@ public class Anaglyph : MonoBehaviour
 		tempBackgroundColor = camera.backgroundColor;
 		leftEyeRT = new RenderTexture(Screen.width, Screen.height, 24);
 		rightEyeRT = new RenderTexture(Screen.width, Screen.height, 24);
-		anaglyphMat = new Material(RuntimeServices.op_Addition("Shader \"Hidden/Anaglyph\"", "{" + "    Properties" + "    {" + "        _Color (\"Main Color, Alpha\", Color) = (1,1,1,1)" + "        _LeftTex (\"Left (RGB)\", RECT) = \"white\" {}" + "        _RightTex (\"Right (RGB)\", RECT) = \"white\" {}" + "    }" + "    Category" + "    {" + "        ZWrite Off" + "        ZTest Always" + "        Lighting On" + "        Tags {Queue=Transparent}" + "        SubShader" + "        {" + "            Pass" + "            {" + "               ColorMask R" + "               Cull Off" + "               Material" + "               {" + "                   Emission [_Color]" + "               }" + string.Empty + "              SetTexture [_LeftTex]" + "               {" + "                   Combine texture * primary, texture + primary" + "               }" + "           }" + string.Empty + "           Pass" + "            {" + "               ColorMask GB" + "               Cull Off" + "               Material" + "               {" + "                   Emission [_Color]" + "               }" + string.Empty + "               SetTexture [_RightTex]" + "               {" + "                   Combine texture * primary, texture + primary" + "               }" + "           }" + "       }" + "    }" + "}"));
+		anaglyphMat = new Material("Shader \"Hidden/Anaglyph\"" + "{" + "    Properties" + "    {" + "        _Color (\"Main Color, Alpha\", Color) = (1,1,1,1)" + "        _LeftTex (\"Left (RGB)\", RECT) = \"white\" {}" + "        _RightTex (\"Right (RGB)\", RECT) = \"white\" {}" + "    }" + "    Category" + "    {" + "        ZWrite Off" + "        ZTest Always" + "        Lighting On" + "        Tags {Queue=Transparent}" + "        SubShader" + "        {" + "            Pass" + "            {" + "               ColorMask R" + "               Cull Off" + "               Material" + "               {" + "                   Emission [_Color]" + "               }" + string.Empty + "              SetTexture [_LeftTex]" + "               {" + "                   Combine texture * primary, texture + primary" + "               }" + "           }" + string.Empty + "           Pass" + "            {" + "               ColorMask GB" + "               Cull Off" + "               Material" + "               {" + "                   Emission [_Color]" + "               }" + string.Empty + "               SetTexture [_RightTex]" + "               {" + "                   Combine texture * primary, texture + primary" + "               }" + "           }" + "       }" + "    }" + "}");
 		anaglyphMat.SetTexture("_LeftTex", leftEyeRT);
 		anaglyphMat.SetTexture("_RightTex", rightEyeRT);
 		Activate();
@@ -84,7 +83,7 @@ public class Anaglyph : MonoBehaviour
 
 	public virtual void LogParameters()
 	{
-		Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Anaglyph.js --- eyeDistance : ", eyeDistance.ToString("f3")), "  ---  focalDistance : "), focalDistance.ToString("f3")));
+		Debug.Log("Anaglyph.js --- eyeDistance : " + eyeDistance.ToString("f3") + "  ---  focalDistance : " + focalDistance.ToString("f3"));
 	}
 
 	public virtual void LateUpdate()
@@ -118,7 +117,7 @@ public class Anaglyph : MonoBehaviour
 			}
 			if (Input.GetKeyDown(keyResetDistances))
 			{
-				if ((bool)cameraControl)
+				if (cameraControl)
 				{
 					eyeDistance = cameraControl.anaglyph.eyeDistance;
 					focalDistance = cameraControl.anaglyph.focalDistance;
@@ -144,15 +143,15 @@ public class Anaglyph : MonoBehaviour
 		{
 			anaglyphMat.SetPass(pass);
 			DrawQuad();
-			pass = checked(pass + 1);
+			pass++;
 		}
 		GL.PopMatrix();
 	}
 
 	private void DrawQuad()
 	{
-		// Mode 7 is quads, so the four vertices make one full-screen rectangle.
-		GL.Begin(7);
+		// The four vertices make one full-screen rectangle.
+		GL.Begin(GL.QUADS);
 		GL.TexCoord2(0, 0);
 		GL.Vertex3(0, 0, zvalue);
 		GL.TexCoord2(1, 0);
@@ -166,7 +165,7 @@ public class Anaglyph : MonoBehaviour
 
 	public virtual void Activate()
 	{
-		if ((bool)cameraControl)
+		if (cameraControl)
 		{
 			eyeDistance = cameraControl.anaglyph.eyeDistance;
 			focalDistance = cameraControl.anaglyph.focalDistance;
@@ -196,7 +195,7 @@ public class Anaglyph : MonoBehaviour
 		// The black background is fully transparent, so any CameraBackground drawn by the eye
 		// cameras is not covered.
 		camera.backgroundColor = new Color(0, 0, 0, 0);
-		if ((bool)cameraControl && (bool)cameraControl.BGTexture)
+		if (cameraControl && cameraControl.BGTexture)
 		{
 			leftEye.AddComponent(typeof(CameraBackground));
 			rightEye.AddComponent(typeof(CameraBackground));
@@ -255,7 +254,7 @@ public class Anaglyph : MonoBehaviour
 	/// </summary>
 	public virtual void SetDistances(float eyeDistance, float focalDistance)
 	{
-		if ((bool)cameraControl)
+		if (cameraControl)
 		{
 			eyeDistance = cameraControl.anaglyph.eyeDistance;
 			focalDistance = cameraControl.anaglyph.focalDistance;

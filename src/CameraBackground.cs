@@ -15,7 +15,7 @@ public class CameraBackground : MonoBehaviour
 		// Expects to be on a child of the object holding CameraControl, as the eye cameras created
 		// by Anaglyph are; with no parent this throws.
 		CameraControl cameraControl = (CameraControl)transform.parent.gameObject.GetComponent(typeof(CameraControl));
-		if ((bool)cameraControl)
+		if (cameraControl)
 		{
 			BGTexture = cameraControl.BGTexture;
 		}
@@ -27,7 +27,7 @@ public class CameraBackground : MonoBehaviour
 	/// </summary>
 	public virtual void OnPreRender()
 	{
-		if ((bool)BGTexture)
+		if (BGTexture)
 		{
 			Graphics.Blit(BGTexture, RenderTexture.active);
 		}

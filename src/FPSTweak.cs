@@ -40,7 +40,7 @@ public class FPSTweak : MonoBehaviour {
 	/// </summary>
 	public void Awake()
 	{
-		cameras = (Camera[])((Cameras)Utils.MainControl().GetComponent(typeof(Cameras))).ad;
+		cameras = ((Cameras)Utils.MainControl().GetComponent(typeof(Cameras))).ad;
 
 		OrigLightSettings origLightSettings;
 		foreach (Light origLight in FindObjectsOfType(typeof(Light)))
@@ -162,7 +162,7 @@ public class FPSTweak : MonoBehaviour {
 
 		for (; i < oceanObjects.Length; i++)
 		{
-			oceanObject = oceanObjects[i] as GameObject;
+			oceanObject = oceanObjects[i];
 			// Null entries are skipped, and affectsOcean disables ocean changes for every entry.
 			if (oceanObject && affectsOcean)
 			{
@@ -261,7 +261,7 @@ public class FPSTweak : MonoBehaviour {
 		if (affectsCamera)
 		{
 			for (var i = 0; i < cameras.Length; i++)
-				if ((int)cameras[i].actualRenderingPath > 1)
+				if (cameras[i].actualRenderingPath > RenderingPath.Forward)
 					Dispatcher.cameras.SetRenderingPath(i,RenderingPath.Forward);
 		}
 
@@ -305,7 +305,7 @@ public class FPSTweak : MonoBehaviour {
 		if (affectsCamera)
 		{
 			for (var i = 0; i < cameras.Length; i++)
-				if ((int)cameras[i].actualRenderingPath > 1)
+				if (cameras[i].actualRenderingPath > RenderingPath.Forward)
 					Dispatcher.cameras.SetRenderingPath(i,RenderingPath.Forward);
 		}
 
