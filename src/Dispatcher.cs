@@ -311,10 +311,10 @@ public class Dispatcher : MonoBehaviour, UnityScript.Scripting.IEvaluationDomain
 		}
 	}
 
-	private UnityScript.Scripting.EvaluationDomain ae;
+	private UnityScript.Scripting.EvaluationDomain evaluationDomain;
 
 	public UnityScript.Scripting.EvaluationDomain GetEvaluationDomain() {
-		return ae ?? (ae = new UnityScript.Scripting.EvaluationDomain());
+		return evaluationDomain ?? (evaluationDomain = new UnityScript.Scripting.EvaluationDomain());
 	}
 
 	public string[] GetImports() {

@@ -29,7 +29,7 @@ public class ExternalTexture : MonoBehaviour
 		if (textureURL.Trim() != string.Empty)
 		{
 			Component[] renderers = GetComponentsInChildren(typeof(Renderer));
-			for (int i = 0; i < renderers.Length; i = checked(i + 1))
+			for (int i = 0; i < renderers.Length; i++)
 			{
 				Renderer renderer = (Renderer)renderers[i];
 				if (renderer && renderer.material && renderer.material.mainTexture)
@@ -44,7 +44,7 @@ public class ExternalTexture : MonoBehaviour
 			yield return www;
 			if (www.error == null)
 			{
-				for (int j = 0; j < renderers.Length; j = checked(j + 1))
+				for (int j = 0; j < renderers.Length; j++)
 				{
 					Renderer renderer = (Renderer)renderers[j];
 					if (renderer && renderer.material && renderer.material.mainTexture)

@@ -48,9 +48,8 @@ public class Facing : MonoBehaviour
 	public virtual void DoFacing()
 	{
 		Camera activeCamera = Dispatcher.cameras.GetActiveCamera();
-		Vector3 backwards = default(Vector3);
-		backwards = ((!reverseOrientation) ? Vector3.back : Vector3.forward);
-		for (int i = 0; i < renderers.Length; i = checked(i + 1))
+		Vector3 backwards = !reverseOrientation ? Vector3.back : Vector3.forward;
+		for (int i = 0; i < renderers.Length; i++)
 		{
 			Renderer renderer = (Renderer)renderers[i];
 			if (YAxisOnly)

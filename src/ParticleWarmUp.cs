@@ -24,7 +24,7 @@ public class ParticleWarmUp : MonoBehaviour
 		while (i < iterations)
 		{
 			particleEmitter.Simulate(stepSize);
-			i = checked(i + 1);
+			i++;
 		}
 	}
 

@@ -52,7 +52,7 @@ public class XML : MonoBehaviour
 			{
 				return;
 			}
-			if (!(URL != string.Empty))
+			if (URL == string.Empty)
 			{
 				return;
 			}
@@ -65,10 +65,10 @@ public class XML : MonoBehaviour
 	private void LoadXMLFromResources(string resName)
 	{
 		UnityEngine.TextAsset textAsset = (UnityEngine.TextAsset)UnityEngine.Resources.Load(resName);
-		if ((bool)textAsset)
+		if (textAsset)
 		{
-			XMLReader xMLReader = new XMLReader();
-			node = xMLReader.read(textAsset.text);
+			XMLReader reader = new XMLReader();
+			node = reader.read(textAsset.text);
 			loaded = true;
 		}
 	}
@@ -100,11 +100,11 @@ public class XML : MonoBehaviour
 			int second = UnityEngine.Random.Range(0, node.children.length);
 			if (first != second)
 			{
-				temp = (XMLNode)RuntimeServices.Coerce(node.children[first], typeof(XMLNode));
+				temp = (XMLNode)node.children[first];
 				node.children[first] = node.children[second];
 				node.children[second] = temp;
 			}
-			i = checked(i + 1);
+			i++;
 		}
 	}
 
@@ -129,7 +129,7 @@ public class XML : MonoBehaviour
 			}
 			result.children.Push(baseNode.children[index]);
 			picked.Push(index);
-			i = checked(i + 1);
+			i++;
 		}
 		return result;
 	}
@@ -155,7 +155,7 @@ public class XML : MonoBehaviour
 			while ((RuntimeServices.op_Member(index, picked) || RuntimeServices.op_Member(index, lastNodeNumbers)) && attempts < maxAttempts)
 			{
 				index = UnityEngine.Random.Range(0, baseNode.children.length);
-				attempts = checked(attempts + 1);
+				attempts++;
 			}
 			if (attempts >= maxAttempts)
 			{
@@ -166,7 +166,7 @@ public class XML : MonoBehaviour
 			}
 			result.children.Push(baseNode.children[index]);
 			picked.Push(index);
-			i = checked(i + 1);
+			i++;
 		}
 		// Remembers this call's indices, so the next call avoids them where it can.
 		CopyNodeNumbersToLastNodeNumbers(picked);
@@ -180,7 +180,7 @@ public class XML : MonoBehaviour
 		while (i < numbers.length)
 		{
 			lastNodeNumbers.Push(numbers[i]);
-			i = checked(i + 1);
+			i++;
 		}
 	}
 
