@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityScript.Lang;
 
 /// <summary>
@@ -76,13 +75,13 @@ public class Window : MonoBehaviour
 		} else {
 			// Hiding gives mouse input back to every camera and clears the window claim.
 			enabled = false;
-			for (int i = 0; i < Extensions.get_length (Dispatcher.cameras.ad); i++) {
+			for (int i = 0; i < Dispatcher.cameras.ad.Length; i++) {
 				Dispatcher.cameras.GetCameraControl (i).receiveMouseEvents = true;
 			}
 			CameraControl.lastWindowID = -99999;
 		}
 		// The window's name is taken from between the parentheses of the object's string form.
-		string text = RuntimeServices.Coerce ((RuntimeServices.op_Addition (string.Empty, this) as string), typeof(string)) as string;
+		string text = string.Empty + this;
 		text = text.Substring ((text.IndexOf ("(") + 1), (text.IndexOf (")") - text.IndexOf ("(") - 1));
 		Dispatcher.DispatchWindowVisible (text, enabled);
 	}
@@ -94,7 +93,7 @@ public class Window : MonoBehaviour
 
 	public void OnGUI ()
 	{
-		if ((bool)skin) {
+		if (skin) {
 			GUI.skin = skin;
 		}
 		CameraControl activeCameraControl = Dispatcher.cameras.GetActiveCameraControl ();
@@ -128,7 +127,7 @@ public class Window : MonoBehaviour
 	private void WindowFunc (int windowID)
 	{
 		if (closeButtonVisible) {
-			if ((bool)closeButtonTexture) {
+			if (closeButtonTexture) {
 				// Close button sits 17 pixels in from the right edge of the configured width.
 				Rect screenRect = new Rect (width - 17, 6, closeButtonTexture.width, closeButtonTexture.height);
 				GUI.DrawTexture (screenRect, closeButtonTexture);
@@ -142,11 +141,11 @@ public class Window : MonoBehaviour
 			}
 		}
 
-		float num = width - 20;
-		float num2 = height - 30;
-		GUI.BeginGroup (new Rect (10, 25, num, num2));
+		float contentWidth = width - 20;
+		float contentHeight = height - 30;
+		GUI.BeginGroup (new Rect (10, 25, contentWidth, contentHeight));
 		title = "Lorem ipsum";
-		GUI.Label (new Rect (0, 0, num, num2), "Lorem ipsum dolor sit amet consectetuer dolor pede pellentesque elit Lorem. Non tellus habitant lacinia hendrerit condimentum sem Quisque cursus semper facilisis. Netus egestas orci malesuada Cum auctor tortor ultrices nibh Aenean leo. In turpis et felis ipsum Curabitur Vivamus semper Integer nunc ut. Cursus semper dis pretium convallis risus dolor. Lorem ipsum dolor sit amet consectetuer dolor pede pellentesque elit Lorem.");
+		GUI.Label (new Rect (0, 0, contentWidth, contentHeight), "Lorem ipsum dolor sit amet consectetuer dolor pede pellentesque elit Lorem. Non tellus habitant lacinia hendrerit condimentum sem Quisque cursus semper facilisis. Netus egestas orci malesuada Cum auctor tortor ultrices nibh Aenean leo. In turpis et felis ipsum Curabitur Vivamus semper Integer nunc ut. Cursus semper dis pretium convallis risus dolor. Lorem ipsum dolor sit amet consectetuer dolor pede pellentesque elit Lorem.");
 		GUI.EndGroup ();
 
 		if (draggable) {

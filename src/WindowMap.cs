@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityScript.Lang;
 
 /// <summary>
@@ -87,12 +86,12 @@ public class WindowMap : MonoBehaviour
 			enabled = true;
 		} else {
 			enabled = false;
-			for (int i = 0; i < Extensions.get_length (Dispatcher.cameras.ad); i++) {
+			for (int i = 0; i < Dispatcher.cameras.ad.Length; i++) {
 				Dispatcher.cameras.GetCameraControl (i).receiveMouseEvents = true;
 			}
 			CameraControl.lastWindowID = -99999;
 		}
-		string text = RuntimeServices.Coerce ((RuntimeServices.op_Addition (string.Empty, this) as string), typeof(string)) as string;
+		string text = string.Empty + this;
 		text = text.Substring ((text.IndexOf ("(") + 1), (text.IndexOf (")") - text.IndexOf ("(") - 1));
 		Dispatcher.DispatchWindowVisible (text, enabled);
 	}
@@ -104,7 +103,7 @@ public class WindowMap : MonoBehaviour
 
 	public void OnGUI ()
 	{
-		if ((bool) skin) {
+		if (skin) {
 			GUI.skin = skin;
 		}
 		CameraControl activeCameraControl = Dispatcher.cameras.GetActiveCameraControl ();
@@ -134,7 +133,7 @@ public class WindowMap : MonoBehaviour
 	{
 		// Close button
 		if (closeButtonVisible) {
-			if ((bool)closeButtonTexture) {
+			if (closeButtonTexture) {
 				Rect screenRect = new Rect (width - 17, 6, closeButtonTexture.width, closeButtonTexture.height);
 				GUI.DrawTexture (screenRect, closeButtonTexture);
 				if (Event.current.type == EventType.MouseDown && screenRect.Contains (Event.current.mousePosition)) {
@@ -147,22 +146,22 @@ public class WindowMap : MonoBehaviour
 		}
 
 		// Content area starts below the title bar: 3 pixels in from the sides and 23 from the top.
-		float num = width - 6;
-		float num2 = height - 23;
-		GUI.BeginGroup (new Rect (3f, 23f, num, num2));
+		float contentWidth = width - 6;
+		float contentHeight = height - 23;
+		GUI.BeginGroup (new Rect (3f, 23f, contentWidth, contentHeight));
 		Color color = GUI.color;
 		// Only alpha changes, so every blip and the background share mapOpacity.
 		color.a = mapOpacity;
 		GUI.color = color;
-		if ((bool) radarBackground) {
+		if (radarBackground) {
 			GUI.DrawTexture (new Rect (0f, 0f, mapWidth, mapHeight), radarBackground);
 		}
-		if ((bool) player && (bool) blipChasingPlayer) {
+		if (player && blipChasingPlayer) {
 			drawBlipPlayer (player, blipChasingPlayer);
 		}
 		// Enemies are drawn only when a blip texture is set; entries are not checked for null.
-		if ((Extensions.get_length (enemies) > 0) && (bool) blipChasingEnemy) {
-			for (int i = 0; i < Extensions.get_length (enemies); i++) {
+		if ((enemies.Length > 0) && blipChasingEnemy) {
+			for (int i = 0; i < enemies.Length; i++) {
 				drawBlipEnemy (enemies [i], blipChasingEnemy);
 			}
 		}
@@ -202,28 +201,28 @@ public class WindowMap : MonoBehaviour
 	/// </summary>
 	public virtual void drawBlipPlayer (GameObject go, Texture aTexture)
 	{
-		Vector3 position = centerObject.position;
-		Vector3 position2 = go.transform.position;
-		float num = Vector3.Distance (position, position2);
-		float num2 = position.x - position2.x;
-		float num3 = position.z - position2.z;
+		Vector3 centerPosition = centerObject.position;
+		Vector3 blipPosition = go.transform.position;
+		float distance = Vector3.Distance (centerPosition, blipPosition);
+		float deltaX = centerPosition.x - blipPosition.x;
+		float deltaZ = centerPosition.z - blipPosition.z;
 		// Bearing in degrees from the x and z offsets, shifted by 270 and by the center's yaw.
-		float f = Mathf.Atan2 (num2, num3) * (180f / Mathf.PI) - 270 - centerObject.eulerAngles.y;
-		float num4 = num * Mathf.Cos (f * 0.0174532924f);
-		float num5 = num * Mathf.Sin (f * 0.0174532924f);
+		float bearing = Mathf.Atan2 (deltaX, deltaZ) * (180f / Mathf.PI) - 270 - centerObject.eulerAngles.y;
+		float mapX = distance * Mathf.Cos (bearing * Mathf.Deg2Rad);
+		float mapY = distance * Mathf.Sin (bearing * Mathf.Deg2Rad);
 		// mapScale converts world units to pixels, e.g. 10 units at 0.3 is 3 pixels from center.
-		num4 *= mapScale;
-		num5 *= mapScale;
+		mapX *= mapScale;
+		mapY *= mapScale;
 		// Only objects within half the map width, in world units, are drawn, e.g. 150 / 2 / 0.3 =
 		// 250 units.
-		if (num <= mapWidth * 0.5f / mapScale) {
+		if (distance <= mapWidth * 0.5f / mapScale) {
 			// The GUI matrix is saved and restored so the rotation touches only this blip.
 			Matrix4x4 matrix = GUI.matrix;
 			float angle = go.transform.rotation.eulerAngles.y;
-			Vector2 pivot = new Vector2 (mapCenter.x + num4, mapCenter.y + num5);
+			Vector2 pivot = new Vector2 (mapCenter.x + mapX, mapCenter.y + mapY);
 			GUIUtility.RotateAroundPivot (angle, pivot);
 			// Blips are 15 pixels square and centered on their point.
-			GUI.DrawTexture (new Rect (mapCenter.x + num4 - 7.5f, mapCenter.y + num5 - 7.5f, 15, 15), aTexture);
+			GUI.DrawTexture (new Rect (mapCenter.x + mapX - 7.5f, mapCenter.y + mapY - 7.5f, 15, 15), aTexture);
 			GUI.matrix = matrix;
 		}
 	}
@@ -233,18 +232,18 @@ public class WindowMap : MonoBehaviour
 	/// </summary>
 	public virtual void drawBlipEnemy (GameObject go, Texture aTexture)
 	{
-		Vector3 position = centerObject.position;
-		Vector3 position2 = go.transform.position;
-		float num = Vector3.Distance (position, position2);
-		float num2 = position.x - position2.x;
-		float num3 = position.z - position2.z;
-		float f = Mathf.Atan2 (num2, num3) * (180f / Mathf.PI) - 270 - centerObject.eulerAngles.y;
-		float num4 = num * Mathf.Cos (f * 0.0174532924f);
-		float num5 = num * Mathf.Sin (f * 0.0174532924f);
-		num4 *= mapScale;
-		num5 *= mapScale;
-		if (num <= mapWidth * 0.5f / mapScale) {
-			GUI.DrawTexture (new Rect (mapCenter.x + num4 - 7.5f, mapCenter.y + num5 - 7.5f, 15, 15), aTexture);
+		Vector3 centerPosition = centerObject.position;
+		Vector3 blipPosition = go.transform.position;
+		float distance = Vector3.Distance (centerPosition, blipPosition);
+		float deltaX = centerPosition.x - blipPosition.x;
+		float deltaZ = centerPosition.z - blipPosition.z;
+		float bearing = Mathf.Atan2 (deltaX, deltaZ) * (180f / Mathf.PI) - 270 - centerObject.eulerAngles.y;
+		float mapX = distance * Mathf.Cos (bearing * Mathf.Deg2Rad);
+		float mapY = distance * Mathf.Sin (bearing * Mathf.Deg2Rad);
+		mapX *= mapScale;
+		mapY *= mapScale;
+		if (distance <= mapWidth * 0.5f / mapScale) {
+			GUI.DrawTexture (new Rect (mapCenter.x + mapX - 7.5f, mapCenter.y + mapY - 7.5f, 15, 15), aTexture);
 		}
 	}
 }
