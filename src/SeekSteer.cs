@@ -69,7 +69,7 @@ public class SeekSteer : MonoBehaviour
 
 	public void Update ()
 	{
-		if (Extensions.get_length (blockObjects) > 0) {
+		if (blockObjects.Length > 0) {
 			// OnBlocked is sent only once per stop; blockedMessage stays set until movement
 			// resumes.
 			isMoving = !IsBlocked ();
@@ -90,44 +90,42 @@ public class SeekSteer : MonoBehaviour
 			} else
 				nextMessageTime += Time.deltaTime;
 
-			Vector3 vector = Vector3.zero;
-			if (currentWaypoint < Extensions.get_length (waypoints)) {
-				Vector3 vector2 = waypoints [currentWaypoint].position;
-				Vector3 vector3 = vector2 - transform.position;
+			Vector3 step = Vector3.zero;
+			if (currentWaypoint < waypoints.Length) {
+				Vector3 waypointPosition = waypoints [currentWaypoint].position;
+				Vector3 toWaypoint = waypointPosition - transform.position;
 				if (faceHeading) {
-					Quaternion quaternion = Quaternion.LookRotation (vector3, Vector3.up);
-					Vector3 vector4 = transform.localEulerAngles;
-					float num2;
+					Quaternion heading = Quaternion.LookRotation (toWaypoint, Vector3.up);
+					Vector3 localEulerAngles = transform.localEulerAngles;
 					// Zeroing pitch keeps the object upright while it turns toward the waypoint.
-					vector4.x = num2 = 0;
-					Vector3 vector5;
-					transform.localEulerAngles = vector5 = vector4;
+					localEulerAngles.x = 0;
+					transform.localEulerAngles = localEulerAngles;
 					// The target waypoint's own rotation is compared, not the heading, so a large
 					// gap to it speeds the turn by angleRotationSpeed.
 					if (Quaternion.Angle (transform.rotation, waypoints [currentWaypoint].rotation) > angleThreshold) {
-						transform.rotation = Quaternion.Slerp (transform.rotation, quaternion, Time.deltaTime * angleRotationSpeed * rotationSpeed);
+						transform.rotation = Quaternion.Slerp (transform.rotation, heading, Time.deltaTime * angleRotationSpeed * rotationSpeed);
 					} else {
-						transform.rotation = Quaternion.Slerp (transform.rotation, quaternion, Time.deltaTime * rotationSpeed);
+						transform.rotation = Quaternion.Slerp (transform.rotation, heading, Time.deltaTime * rotationSpeed);
 					}
 				}
 				// Within one unit the waypoint counts as reached and no step is taken this frame.
-				if (vector3.magnitude < 1) {
+				if (toWaypoint.magnitude < 1) {
 					SendMessage ("OnWaypointReached", waypoints [currentWaypoint], SendMessageOptions.DontRequireReceiver);
 					currentWaypoint++;
 				} else {
 					// Step length is speed units per second, e.g. 20 * 0.016 s = 0.32 units per
 					// frame.
-					vector = vector3.normalized * Time.deltaTime * speed;
+					step = toWaypoint.normalized * Time.deltaTime * speed;
 				}
 			} else if (loop) {
 				currentWaypoint = 0;
 			} else {
-				vector = Vector3.zero;
+				step = Vector3.zero;
 			}
 			if (animationMove && !RuntimeServices.EqualityOperator (animation, animation [animationMove.name])) {
 				animation.CrossFade (animationMove.name);
 			}
-			transform.position = (transform.position + vector);
+			transform.position = (transform.position + step);
 		} else {
 			nextMessageTime = 0;
 			if (animationStand && !RuntimeServices.EqualityOperator (animation, animation [animationStand.name])) {
@@ -140,15 +138,15 @@ public class SeekSteer : MonoBehaviour
 	{
 		bool result = false;
 		// Block objects with no transform are skipped; the first one in range wins.
-		for (int i = 0; i < Extensions.get_length (blockObjects); i++) {
+		for (int i = 0; i < blockObjects.Length; i++) {
 			if (blockObjects [i].@object) {
-				Vector3 vector = blockObjects [i].@object.position;
-				Vector3 vector2 = transform.position;
+				Vector3 blockPosition = blockObjects [i].@object.position;
+				Vector3 position = transform.position;
 				if (blockObjects [i].ignoreYDistance) {
-					vector.y = 0;
-					vector2.y = 0;
+					blockPosition.y = 0;
+					position.y = 0;
 				}
-				result = (Vector3.Distance (vector2, vector) <= blockObjects [i].distance);
+				result = (Vector3.Distance (position, blockPosition) <= blockObjects [i].distance);
 				// A block object carrying a disabled camera never blocks.
 				if (blockObjects [i].@object.camera && !blockObjects [i].@object.camera.enabled) {
 					result = false;
