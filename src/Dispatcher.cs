@@ -128,7 +128,7 @@ public class Dispatcher : MonoBehaviour, UnityScript.Scripting.IEvaluationDomain
 	
 	public static void DispatchEvalResult(object result)
 	{
-		DoExternalEval((string) RuntimeServices.Coerce(RuntimeServices.InvokeBinaryOperator("op_Addition", RuntimeServices.InvokeBinaryOperator("op_Addition", "if (typeof OnEvalResult == 'function') OnEvalResult(", result), ");"), typeof(string)));
+		DoExternalEval("if (typeof OnEvalResult == 'function') OnEvalResult(" + result + ");");
 	}
 	
 	public static void DispatchWindowVisible (string windowName, bool visible)

@@ -1,7 +1,5 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class MeshRendererVisibility : MonoBehaviour
@@ -20,16 +18,13 @@ public class MeshRendererVisibility : MonoBehaviour
 	{
 		if (!meshesVisibleAtStart)
 		{
-			if ((bool)renderer)
+			if (renderer)
 			{
 				renderer.enabled = false;
 			}
-			System.Collections.IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(GetComponentsInChildren(typeof(Renderer)));
-			while (enumerator.MoveNext())
+			foreach (Renderer childRenderer in GetComponentsInChildren(typeof(Renderer)))
 			{
-				Renderer childRenderer = (Renderer)RuntimeServices.Coerce(enumerator.Current, typeof(Renderer));
 				childRenderer.enabled = false;
-				UnityRuntimeServices.Update(enumerator, childRenderer);
 			}
 		}
 	}

@@ -1,4 +1,3 @@
-using Boo.Lang.Runtime;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -73,7 +72,7 @@ public class Text : MonoBehaviour
 				// Text not set in the inspector is read from the XML node each frame, indexed by
 				// XMLChildren1 and then XMLChildren2.
 				if (!hasEditorText)
-					text = (string) RuntimeServices.Coerce(RuntimeServices.GetSlice(RuntimeServices.GetSlice(XML.node.children[XMLChildren1], "children", new object[] { XMLChildren2 }), "attributes", new object[] { "text" }), typeof(string));
+					text = (string) ((XMLNode) ((XMLNode) XML.node.children[XMLChildren1]).children[XMLChildren2]).attributes["text"];
 				textureObject.active = hasTexture;
 				Camera cam = Dispatcher.cameras.GetActiveCamera();
 				Vector3 viewportPosition = cam.WorldToViewportPoint(transform.position); // Text position

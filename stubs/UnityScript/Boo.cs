@@ -53,35 +53,6 @@ namespace Boo.Lang.Runtime
 			throw new InvalidCastException("Cannot convert " + value.GetType() + " to " + toType + ".");
 		}
 
-		public static object InvokeBinaryOperator(string operatorName, object lhs, object rhs)
-		{
-			if (operatorName == "op_Addition" && (lhs is string || rhs is string))
-				return ToText(lhs) + ToText(rhs);
-			if (operatorName == "op_Addition" && IsNumber(lhs) && IsNumber(rhs))
-				return Add(lhs, rhs);
-			MethodInfo method = FindOperator(lhs, rhs, operatorName);
-			if (method == null)
-				throw new InvalidOperationException("No operator " + operatorName + " for " + TypeName(lhs) + " and " + TypeName(rhs) + ".");
-			ParameterInfo[] parameters = method.GetParameters();
-			object[] args = { Coerce(lhs, parameters[0].ParameterType), Coerce(rhs, parameters[1].ParameterType) };
-			return method.Invoke(null, BindingFlags.DoNotWrapExceptions, null, args, null);
-		}
-
-		public static string op_Addition(string lhs, string rhs)
-		{
-			return lhs + rhs;
-		}
-
-		public static string op_Addition(string lhs, object rhs)
-		{
-			return lhs + ToText(rhs);
-		}
-
-		public static string op_Addition(object lhs, string rhs)
-		{
-			return ToText(lhs) + rhs;
-		}
-
 		/// <summary>The "in" test: whether the container holds an element equal to item.</summary>
 		public static bool op_Member(object item, object container)
 		{
@@ -94,13 +65,6 @@ namespace Boo.Lang.Runtime
 					return true;
 			}
 			return false;
-		}
-
-		/// <summary>target.memberName[args]: reads the member, then indexes its value.</summary>
-		public static object GetSlice(object target, string memberName, object[] args)
-		{
-			object value = string.IsNullOrEmpty(memberName) ? target : GetMember(target, memberName);
-			return Index(value, args);
 		}
 
 		public static void SetProperty(object target, string name, object value)
@@ -248,82 +212,6 @@ namespace Boo.Lang.Runtime
 			for (int i = 0; i < args.Length; i++)
 				converted[i] = Coerce(args[i], parameters[i].ParameterType);
 			return converted;
-		}
-
-		private static object Index(object value, object[] args)
-		{
-			if (value == null)
-				throw new NullReferenceException("Cannot index null.");
-			args = args ?? new object[0];
-			if (value is System.Array array && args.Length == array.Rank && AllNumbers(args))
-			{
-				int[] indices = new int[args.Length];
-				for (int i = 0; i < args.Length; i++)
-					indices[i] = Convert.ToInt32(args[i], CultureInfo.InvariantCulture);
-				return array.GetValue(indices);
-			}
-			if (value is IList list && args.Length == 1 && IsNumber(args[0]))
-				return list[Convert.ToInt32(args[0], CultureInfo.InvariantCulture)];
-			if (value is IDictionary dictionary && args.Length == 1)
-				return dictionary[args[0]];
-			PropertyInfo best = null;
-			int bestScore = -1;
-			foreach (PropertyInfo property in value.GetType().GetProperties(InstanceMembers))
-			{
-				ParameterInfo[] parameters = property.GetIndexParameters();
-				if (parameters.Length == 0 || !property.CanRead)
-					continue;
-				int score = Fit(parameters, args);
-				if (score > bestScore)
-				{
-					best = property;
-					bestScore = score;
-				}
-			}
-			if (best == null)
-				throw new MissingMemberException(value.GetType().FullName, "indexer");
-			return best.GetValue(value, CoerceArgs(best.GetIndexParameters(), args));
-		}
-
-		private static bool AllNumbers(object[] args)
-		{
-			foreach (object arg in args)
-			{
-				if (!IsNumber(arg))
-					return false;
-			}
-			return true;
-		}
-
-		private static object Add(object lhs, object rhs)
-		{
-			if (lhs is float || lhs is double || rhs is float || rhs is double)
-				return Convert.ToSingle(lhs, CultureInfo.InvariantCulture) + Convert.ToSingle(rhs, CultureInfo.InvariantCulture);
-			return Convert.ToInt32(lhs, CultureInfo.InvariantCulture) + Convert.ToInt32(rhs, CultureInfo.InvariantCulture);
-		}
-
-		private static MethodInfo FindOperator(object lhs, object rhs, string operatorName)
-		{
-			object[] args = { lhs, rhs };
-			MethodInfo best = null;
-			int bestScore = -1;
-			foreach (object side in args)
-			{
-				if (side == null)
-					continue;
-				foreach (MethodInfo method in side.GetType().GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy))
-				{
-					if (method.Name != operatorName)
-						continue;
-					int score = Fit(method.GetParameters(), args);
-					if (score > bestScore)
-					{
-						best = method;
-						bestScore = score;
-					}
-				}
-			}
-			return best;
 		}
 
 		private static MethodInfo FindConversion(Type from, Type to)

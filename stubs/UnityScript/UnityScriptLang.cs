@@ -94,14 +94,6 @@ namespace UnityScript.Lang
 		void ICollection.CopyTo(System.Array array, int index) { ((ICollection) items).CopyTo(array, index); }
 	}
 
-	public static class Extensions
-	{
-		public static int get_length(System.Array a)
-		{
-			return a.Length;
-		}
-	}
-
 	/// <summary>Late-bound calls and loops of UnityScript code.</summary>
 	public static class UnityRuntimeServices
 	{
@@ -133,65 +125,6 @@ namespace UnityScript.Lang
 		public static object GetProperty(object target, string name)
 		{
 			return RuntimeServices.GetMember(target, name);
-		}
-
-		/// <summary>
-		/// Enumerates o; over a list the enumerator remembers its position so that
-		/// Update can write a value back.
-		/// </summary>
-		public static IEnumerator GetEnumerator(object o)
-		{
-			if (o is IList list)
-				return new ListEnumerator(list);
-			if (o is IEnumerable enumerable)
-				return enumerable.GetEnumerator();
-			throw new ArgumentException("Cannot enumerate " + (o == null ? "null" : o.GetType().FullName) + ".");
-		}
-
-		/// <summary>Stores newValue at the current position of an enumerator made by GetEnumerator.</summary>
-		public static void Update(IEnumerator e, object newValue)
-		{
-			if (e is ListEnumerator listEnumerator)
-				listEnumerator.Set(newValue);
-		}
-
-		private sealed class ListEnumerator : IEnumerator
-		{
-			private readonly IList list;
-			private int index = -1;
-
-			public ListEnumerator(IList list)
-			{
-				this.list = list;
-			}
-
-			public object Current
-			{
-				get
-				{
-					if (index < 0 || index >= list.Count)
-						throw new InvalidOperationException("The enumerator is not on an element.");
-					return list[index];
-				}
-			}
-
-			public bool MoveNext()
-			{
-				if (index < list.Count)
-					index++;
-				return index < list.Count;
-			}
-
-			public void Reset()
-			{
-				index = -1;
-			}
-
-			public void Set(object value)
-			{
-				if (index >= 0 && index < list.Count)
-					list[index] = value;
-			}
 		}
 	}
 }
