@@ -57,8 +57,8 @@ public class AnimationPlayer :  MonoBehaviour {
 	}
 	
 	public void OnEnable () {
-		this.time = (float) 0;
-		this.lastTime = (float) 0;
+		this.time = 0;
+		this.lastTime = 0;
 		this.isPlaying = false;
 		this.isGUIChanged = false;
 		// Reset runs before autoplay so playback always starts from time 0 with speed 0 states.
@@ -71,8 +71,8 @@ public class AnimationPlayer :  MonoBehaviour {
 	}
 	
 	public void OnDisable () {
-		this.time = (float) 0;
-		this.lastTime = (float) 0;
+		this.time = 0;
+		this.lastTime = 0;
 		this.isPlaying = false;
 		this.isGUIChanged = false;
 		this.ResetAnimations();
@@ -83,8 +83,8 @@ public class AnimationPlayer :  MonoBehaviour {
 		// A click in the bottom 60 pixels of the screen (Input.mousePosition has y up) wakes the
 		// faded bar.
 		if ((Input.GetButtonDown("Fire1"))) {
-			if ((Input.mousePosition.y >= (float) 0)) {
-				if ((Input.mousePosition.y <= (float) 60)) {
+			if ((Input.mousePosition.y >= 0)) {
+				if ((Input.mousePosition.y <= 60)) {
 					this.ResetAlpha();
 				}
 			}
@@ -93,9 +93,9 @@ public class AnimationPlayer :  MonoBehaviour {
 			if (!((Time.time - this.startTime) <= this.fadeTime)) {
 				// Lerp toward 0 per frame gives an exponential fade; 0.02 is the cut-off that ends
 				// it and marks the bar faded.
-				this.currentAlpha = Mathf.Lerp(this.currentAlpha, (float) 0, (Time.deltaTime * this.fadeSpeed));
+				this.currentAlpha = Mathf.Lerp(this.currentAlpha, 0, (Time.deltaTime * this.fadeSpeed));
 				if ((this.currentAlpha < 0.020f)) {
-					this.currentAlpha = (float) 0;
+					this.currentAlpha = 0;
 					this.doFading = false;
 					this.isFaded = true;
 				}
@@ -105,7 +105,7 @@ public class AnimationPlayer :  MonoBehaviour {
 	
 	private void ResetAlpha () {
 		this.startTime = Time.time;
-		this.currentAlpha = (float) 1;
+		this.currentAlpha = 1;
 		this.doFading = true;
 		this.isFaded = false;
 	}
@@ -117,10 +117,10 @@ public class AnimationPlayer :  MonoBehaviour {
 			if ((this.horzAlign == HorzAlign.Center)) {
 				// Integer halves are taken before rounding; with a 1025 wide screen and width 400,
 				// left is 512 - 200 = 312.
-				this.left = (int) Mathf.Round((((float) (Screen.width / 2)) - ((float) (this.width / 2))));
+				this.left = (int) Mathf.Round(((Screen.width / 2) - (this.width / 2)));
 			} else {
 				if ((this.horzAlign == HorzAlign.Right)) {
-					this.left = (int) ((Screen.width - this.width) - this.horzOffset);
+					this.left = (Screen.width - this.width) - this.horzOffset;
 				}
 			}
 		}
@@ -128,19 +128,19 @@ public class AnimationPlayer :  MonoBehaviour {
 			this.top = this.vertOffset;
 		} else {
 			if ((this.vertAlign == VertAlign.Center)) {
-				this.top = (int) Mathf.Round((((float) (Screen.height / 2)) - ((float) (this.height / 2))));
+				this.top = (int) Mathf.Round(((Screen.height / 2) - (this.height / 2)));
 			} else {
 				if ((this.vertAlign == VertAlign.Bottom)) {
-					this.top = (int) ((Screen.height - this.height) - this.vertOffset);
+					this.top = (Screen.height - this.height) - this.vertOffset;
 				}
 			}
 		}
-		this.currentRect = new Rect(((float) this.left), ((float) this.top), ((float) this.width), ((float) this.height));
+		this.currentRect = new Rect(this.left, this.top, this.width, this.height);
 	}
 	
 	public void SetWindowSize (int newWidth, int newHeight) {
-		this.currentRect.width = (float) newWidth;
-		this.currentRect.height = (float) newHeight;
+		this.currentRect.width = newWidth;
+		this.currentRect.height = newHeight;
 	}
 	
 	public void SetWindowVisible (bool windowVisible) {
@@ -167,7 +167,7 @@ public class AnimationPlayer :  MonoBehaviour {
 	}
 	
 	public void OnGUI () {
-		if ((bool) skin) {
+		if (skin) {
 			GUI.skin = this.skin;
 		}
 		Color _color = GUI.color;
@@ -177,17 +177,17 @@ public class AnimationPlayer :  MonoBehaviour {
 		// Sticky edges keep the window pinned to the screen edge after a resize, since the stick
 		// flags were set while dragging.
 		if ((this.horzStick == -1)) {
-			this.currentRect.x = (float) 0;
+			this.currentRect.x = 0;
 		} else {
 			if ((this.horzStick == 1)) {
-				this.currentRect.x = (float) (Screen.width - this.currentRect.width);
+				this.currentRect.x = Screen.width - this.currentRect.width;
 			}
 		}
 		if ((this.vertStick == -1)) {
-			this.currentRect.y = (float) 0;
+			this.currentRect.y = 0;
 		} else {
 			if ((this.vertStick == 1)) {
-				this.currentRect.y = (float) (Screen.height - this.currentRect.height);
+				this.currentRect.y = Screen.height - this.currentRect.height;
 			}
 		}
 		currentRect = GUI.Window(this.ID, this.currentRect, new GUI.WindowFunction(this.WindowFunc), string.Empty, GUI.skin.GetStyle("AnimationWindow"));
@@ -196,7 +196,7 @@ public class AnimationPlayer :  MonoBehaviour {
 		}
 		// Camera gets mouse input unless the pointer is within the offset margin around the
 		// window; a faded window never blocks it.
-		bool ret = (!(new Rect((this.currentRect.x - ((float) this.horzOffset)), (this.currentRect.y - ((float) this.vertOffset)), (this.currentRect.width + (((float) this.horzOffset) * 2f)), (this.currentRect.height + (((float) this.vertOffset) * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		bool ret = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
 		if (!(ret)) {
 			CameraControl.lastWindowID = this.ID;
 		}
@@ -216,34 +216,34 @@ public class AnimationPlayer :  MonoBehaviour {
 			// cannot be clicked.
 			left = -100;
 		}
-		GUI.BeginGroup(new Rect((float) 0, ((float) left), ((float) this.width), ((float) this.height)));				
+		GUI.BeginGroup(new Rect(0, left, this.width, this.height));				
 		if ((this.isPlaying)) {			
-			if ((bool) pauseButton) {
-				if (GUI.Button(new Rect((float) 4, (float) 4, ((float) this.pauseButton.width), ((float) this.pauseButton.height)), this.pauseButton, "AnimationButton")) {
+			if (pauseButton) {
+				if (GUI.Button(new Rect(4, 4, this.pauseButton.width, this.pauseButton.height), this.pauseButton, "AnimationButton")) {
 					this.PauseButtonClick();
 				}
 			}
 		} else {
-			if ((bool) this.playButton) {
-				if (GUI.Button(new Rect((float) 4, (float) 4, ((float) this.playButton.width), ((float) this.playButton.height)), this.playButton, "AnimationButton")) {
+			if (this.playButton) {
+				if (GUI.Button(new Rect(4, 4, this.playButton.width, this.playButton.height), this.playButton, "AnimationButton")) {
 					this.PlayButtonClick();
 				}
 			}
 		}
 		int labelLeft = 25;
 		GUI.skin.GetStyle("AnimationLabelTime").alignment = TextAnchor.UpperRight;
-		GUI.Label(new Rect((float) labelLeft, (float) 8, (float) 45, (float) 20), this.FormatSeconds(this.time), "AnimationLabelTime");
+		GUI.Label(new Rect(labelLeft, 8, 45, 20), this.FormatSeconds(this.time), "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelTime").alignment = TextAnchor.UpperCenter;
-		GUI.Label(new Rect((float) (labelLeft+45), (float) 8, (float) 10, (float) 20), "/", "AnimationLabelTime");
+		GUI.Label(new Rect(labelLeft+45, 8, 10, 20), "/", "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelLength").alignment = TextAnchor.UpperLeft;
-		GUI.Label(new Rect(((float) (labelLeft+58)), (float) 8, (float) 45, (float) 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
+		GUI.Label(new Rect((labelLeft+58), 8, 45, 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
 		int minus = (this.width - 128) - 14;
 		if ((minus < 20)) {
 			minus = 20;
 		}
 		// Slider shows the longest animation's time; a user drag returns a different value, which
 		// the next check applies to all clips.
-		this.time = GUI.HorizontalSlider(new Rect((float) 128, (float) 14, ((float) minus), (float) 10), this.GetCurrentTime(), (float) 0, this.maxLength);
+		this.time = GUI.HorizontalSlider(new Rect(128, 14, minus, 10), this.GetCurrentTime(), 0, this.maxLength);
 		// Read right after the slider so SetCurrentTime knows whether the change came from the user.
 		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
@@ -255,7 +255,7 @@ public class AnimationPlayer :  MonoBehaviour {
 		if ((this.time >= this.maxLength)) {			
 			if ((this.loop)) {
 				if ((this.isPlaying)) {
-					this.time = (float) 0;
+					this.time = 0;
 					this.SetCurrentTime();
 					if ((this.sounds.Length > 0)) {
 						this.SetSoundCurrentTime();
@@ -271,20 +271,20 @@ public class AnimationPlayer :  MonoBehaviour {
 		if (((this.draggable) && !(isFaded))) {
 			GUI.DragWindow();
 		}
-		if ((this.currentRect.x < ((float) this.horzOffset))) {
-			this.currentRect.x = (float) 0;
+		if ((this.currentRect.x < this.horzOffset)) {
+			this.currentRect.x = 0;
 			this.horzStick = -1;
-		} else if ((this.currentRect.x + this.currentRect.width) > (Screen.width - ((float) this.horzOffset))) {
-			this.currentRect.x = (float) (Screen.width - this.currentRect.width);
+		} else if ((this.currentRect.x + this.currentRect.width) > (Screen.width - this.horzOffset)) {
+			this.currentRect.x = Screen.width - this.currentRect.width;
 			this.horzStick = 1;
 		} else {
 			this.horzStick = 0;
 		}
-		if ((this.currentRect.y < ((float) this.vertOffset))) {
-			this.currentRect.y = (float) 0;
+		if ((this.currentRect.y < this.vertOffset)) {
+			this.currentRect.y = 0;
 			this.vertStick = -1;
-		} else if ((this.currentRect.y + this.currentRect.height) > (Screen.height - ((float) this.vertOffset))) {
-			this.currentRect.y = (float) (Screen.height - this.currentRect.height);
+		} else if ((this.currentRect.y + this.currentRect.height) > (Screen.height - this.vertOffset)) {
+			this.currentRect.y = Screen.height - this.currentRect.height;
 			this.vertStick = 1;
 		} else {
 			this.vertStick = 0;
@@ -297,9 +297,9 @@ public class AnimationPlayer :  MonoBehaviour {
 	
 	public string FormatSeconds (float elapsed) {
 		// Works in hundredths; 125.7 s gives 12570, so 2 minutes and 5 seconds, shown as "2:05".
-		float num = (float) (elapsed * 100);
-		int intMinutes = ((int) Mathf.Floor((num / ((float) 6000))));
-		int intSeconds = ((int) Mathf.Floor(((num % ((float) 6000))) / ((float) 100)));
+		float num = elapsed * 100;
+		int intMinutes = ((int) Mathf.Floor((num / 6000)));
+		int intSeconds = ((int) Mathf.Floor(((num % 6000)) / 100));
 		return string.Format("{0:0}:{1:00}", intMinutes, intSeconds);
 	}
 	
@@ -309,7 +309,7 @@ public class AnimationPlayer :  MonoBehaviour {
 			if (!(this.animations[i])) {
 				continue;
 			}
-			if ((bool) longestAnimation) {
+			if (longestAnimation) {
 				// Keeps the first of equal lengths; only a strictly longer clip replaces it.
 				if (!((this.longestAnimation[this.longestAnimation.clip.name].length) >= (this.animations[i][this.animations[i].clip.name].length))) {
 					this.longestAnimation = this.animations[i];
@@ -324,10 +324,10 @@ public class AnimationPlayer :  MonoBehaviour {
 	public void ResetAnimations () {
 		for (int i = 0; i < this.animations.Length; ++i)
 		{
-			if (!(!(this.animations[i]))) {
+			if (this.animations[i]) {
 				AnimationState state = this.animations[i][this.animations[i].clip.name];
-				state.time = (float) 0;
-				state.speed = (float) 0;
+				state.time = 0;
+				state.speed = 0;
 				// ClampForever holds the last frame, so the end time stays readable and the end
 				// check can fire.
 				if ((((state.wrapMode == WrapMode.Default) || (state.wrapMode == WrapMode.Once)))) {
@@ -344,8 +344,8 @@ public class AnimationPlayer :  MonoBehaviour {
 		CancelInvoke();
 		for (int i = 0; i < this.sounds.Length; ++i)
 		{
-			if (!(!(this.sounds[i]))) {
-				this.sounds[i].time = (float) 0;
+			if (this.sounds[i]) {
+				this.sounds[i].time = 0;
 				this.sounds[i].Stop();
 			}
 		}
@@ -356,14 +356,14 @@ public class AnimationPlayer :  MonoBehaviour {
 		CancelInvoke();
 		for (int i = 0; i < this.animations.Length; ++i)
 		{
-			if (!(!(this.animations[i]))) {
-				this.animations[i][this.animations[i].clip.name].speed = (float) 0;
+			if (this.animations[i]) {
+				this.animations[i][this.animations[i].clip.name].speed = 0;
 			}
 		}
 		if ((this.sounds.Length > 0)) {
 			for (int i = 0; i < this.sounds.Length; ++i)
 			{
-				if (!(!(this.sounds[i]))) {
+				if (this.sounds[i]) {
 					this.sounds[i].Pause();
 				}
 			}
@@ -375,14 +375,14 @@ public class AnimationPlayer :  MonoBehaviour {
 		CancelInvoke();
 		for (int i = 0; i < this.animations.Length; ++i)
 		{
-			if (!(!(this.animations[i]))) {
-				this.animations[i][this.animations[i].clip.name].speed = (float) 1;
+			if (this.animations[i]) {
+				this.animations[i][this.animations[i].clip.name].speed = 1;
 			}
 		}
 		if ((this.sounds.Length > 0)) {
 			for (int i = 0; i < this.sounds.Length; ++i)
 			{
-				if (!(!(this.sounds[i]))) {
+				if (this.sounds[i]) {
 					this.sounds[i].Play();
 				}
 			}
@@ -391,8 +391,8 @@ public class AnimationPlayer :  MonoBehaviour {
 	}
 	
 	public float GetCurrentTime () {
-		float t = (float) 0;
-		if ((bool) longestAnimation) {
+		float t = 0;
+		if (longestAnimation) {
 			t = this.longestAnimation[this.longestAnimation.clip.name].time;
 		}
 		return t;
@@ -401,7 +401,7 @@ public class AnimationPlayer :  MonoBehaviour {
 	public void SetCurrentTime () {
 		for (int ii = 0; ii < this.animations.Length; ++ii)
 		{
-			if (!(!(this.animations[ii]))) {
+			if (this.animations[ii]) {
 				this.animations[ii][this.animations[ii].clip.name].time = this.time;
 			}
 		}
@@ -409,7 +409,7 @@ public class AnimationPlayer :  MonoBehaviour {
 			if (!(this.isPlaying)) {
 				for (int ii = 0; ii < this.sounds.Length; ++ii)
 				{
-					if (!(!(this.sounds[ii]))) {
+					if (this.sounds[ii]) {
 						this.sounds[ii].time = this.time;
 					}
 				}
@@ -419,7 +419,7 @@ public class AnimationPlayer :  MonoBehaviour {
 				if ((this.isGUIChanged)) {
 					for (int ii = 0; ii < this.sounds.Length; ++ii)
 					{
-						if (!(!(this.sounds[ii]))) {
+						if (this.sounds[ii]) {
 							this.sounds[ii].Pause();
 						}
 					}
@@ -434,7 +434,7 @@ public class AnimationPlayer :  MonoBehaviour {
 	public void SetSoundCurrentTime () {
 		for (int i = 0; i < this.sounds.Length; ++i)
 		{
-			if (!(!(this.sounds[i]))) {
+			if (this.sounds[i]) {
 				this.sounds[i].time = this.time;
 				this.sounds[i].Play();
 			}

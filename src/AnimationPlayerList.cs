@@ -60,8 +60,8 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public void OnEnable () {
-		this.time = (float) 0;
-		this.lastTime = (float) 0;
+		this.time = 0;
+		this.lastTime = 0;
 		this.isPlaying = false;
 		this.isGUIChanged = false;
 		// Recomputed on every enable because the active set can change; it resets maxLength and
@@ -78,8 +78,8 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public void OnDisable () {
-		this.time = (float) 0;
-		this.lastTime = (float) 0;
+		this.time = 0;
+		this.lastTime = 0;
 		this.isPlaying = false;
 		this.isGUIChanged = false;
 		this.ResetAnimations();
@@ -88,17 +88,17 @@ public class AnimationPlayerList :  MonoBehaviour {
 	
 	public void Update () {
 		if ((Input.GetButtonDown("Fire1"))) {
-			if ((Input.mousePosition.y >= (float) 0)) {
-				if ((Input.mousePosition.y <= (float) 60)) {
+			if ((Input.mousePosition.y >= 0)) {
+				if ((Input.mousePosition.y <= 60)) {
 					this.ResetAlpha();
 				}
 			}
 		}
 		if ((this.doFading)) {
 			if (!((Time.time - this.startTime) <= this.fadeTime)) {
-				this.currentAlpha = Mathf.Lerp(this.currentAlpha, (float) 0, (Time.deltaTime * this.fadeSpeed));
+				this.currentAlpha = Mathf.Lerp(this.currentAlpha, 0, (Time.deltaTime * this.fadeSpeed));
 				if ((this.currentAlpha < 0.020f)) {
-					this.currentAlpha = (float) 0;
+					this.currentAlpha = 0;
 					this.doFading = false;
 					this.isFaded = true;
 				}
@@ -114,7 +114,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 	
 	private void ResetAlpha () {
 		this.startTime = Time.time;
-		this.currentAlpha = (float) 1;
+		this.currentAlpha = 1;
 		this.doFading = true;
 		this.isFaded = false;
 	}
@@ -124,10 +124,10 @@ public class AnimationPlayerList :  MonoBehaviour {
 			this.left = this.horzOffset;
 		} else {
 			if ((this.horzAlign == HorzAlign.Center)) {
-				this.left = (int) Mathf.Round((((float) (Screen.width / 2)) - ((float) (this.width / 2))));
+				this.left = (int) Mathf.Round(((Screen.width / 2) - (this.width / 2)));
 			} else {
 				if ((this.horzAlign == HorzAlign.Right)) {
-					this.left = (int) ((Screen.width - this.width) - this.horzOffset);
+					this.left = (Screen.width - this.width) - this.horzOffset;
 				}
 			}
 		}
@@ -135,19 +135,19 @@ public class AnimationPlayerList :  MonoBehaviour {
 			this.top = this.vertOffset;
 		} else {
 			if ((this.vertAlign == VertAlign.Center)) {
-				this.top = (int) Mathf.Round((((float) (Screen.height / 2)) - ((float) (this.height / 2))));
+				this.top = (int) Mathf.Round(((Screen.height / 2) - (this.height / 2)));
 			} else {
 				if ((this.vertAlign == VertAlign.Bottom)) {
-					this.top = (int) ((Screen.height - this.height) - this.vertOffset);
+					this.top = (Screen.height - this.height) - this.vertOffset;
 				}
 			}
 		}
-		this.currentRect = new Rect(((float) this.left), ((float) this.top), ((float) this.width), ((float) this.height));
+		this.currentRect = new Rect(this.left, this.top, this.width, this.height);
 	}
 	
 	public void SetWindowSize (int newWidth, int newHeight) {
-		this.currentRect.width = (float) newWidth;
-		this.currentRect.height = (float) newHeight;
+		this.currentRect.width = newWidth;
+		this.currentRect.height = newHeight;
 	}
 	
 	public void SetWindowVisible (bool windowVisible) {
@@ -171,7 +171,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public void OnGUI () {
-		if ((bool) skin) {
+		if (skin) {
 			GUI.skin = this.skin;
 		}
 		Color _color = GUI.color;
@@ -179,24 +179,24 @@ public class AnimationPlayerList :  MonoBehaviour {
 		GUI.color = _color;
 		CameraControl camControl = Dispatcher.cameras.GetActiveCameraControl();
 		if ((this.horzStick == -1)) {
-			this.currentRect.x = (float) 0;
+			this.currentRect.x = 0;
 		} else {
 			if ((this.horzStick == 1)) {
-				this.currentRect.x = (float) (Screen.width - this.currentRect.width);
+				this.currentRect.x = Screen.width - this.currentRect.width;
 			}
 		}
 		if ((this.vertStick == -1)) {
-			this.currentRect.y = (float) 0;
+			this.currentRect.y = 0;
 		} else {
 			if ((this.vertStick == 1)) {
-				this.currentRect.y = (float) (Screen.height - this.currentRect.height);
+				this.currentRect.y = Screen.height - this.currentRect.height;
 			}
 		}
 		currentRect = GUI.Window(this.ID, this.currentRect, new GUI.WindowFunction(this.WindowFunc), string.Empty, GUI.skin.GetStyle("AnimationWindow"));
 		if ((!(isFaded) && currentRect.Contains(Event.current.mousePosition))) {
 			this.ResetAlpha();
 		}
-		bool ret = (!(new Rect((this.currentRect.x - ((float) this.horzOffset)), (this.currentRect.y - ((float) this.vertOffset)), (this.currentRect.width + (((float) this.horzOffset) * 2f)), (this.currentRect.height + (((float) this.vertOffset) * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		bool ret = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
 		if (!(ret)) {
 			CameraControl.lastWindowID = this.ID;
 		}
@@ -213,32 +213,32 @@ public class AnimationPlayerList :  MonoBehaviour {
 		} else {
 			left = -100;
 		}
-		GUI.BeginGroup(new Rect((float) 0, ((float) left), ((float) this.width), ((float) this.height)));				
+		GUI.BeginGroup(new Rect(0, left, this.width, this.height));				
 		if ((this.isPlaying)) {			
-			if ((bool) pauseButton) {
-				if (GUI.Button(new Rect((float) 4, (float) 4, ((float) this.pauseButton.width), ((float) this.pauseButton.height)), this.pauseButton, "AnimationButton")) {
+			if (pauseButton) {
+				if (GUI.Button(new Rect(4, 4, this.pauseButton.width, this.pauseButton.height), this.pauseButton, "AnimationButton")) {
 					this.PauseButtonClick();
 				}
 			}
 		} else {
-			if ((bool) this.playButton) {
-				if (GUI.Button(new Rect((float) 4, (float) 4, ((float) this.playButton.width), ((float) this.playButton.height)), this.playButton, "AnimationButton")) {
+			if (this.playButton) {
+				if (GUI.Button(new Rect(4, 4, this.playButton.width, this.playButton.height), this.playButton, "AnimationButton")) {
 					this.PlayButtonClick();
 				}
 			}
 		}
 		int labelLeft = 25;
 		GUI.skin.GetStyle("AnimationLabelTime").alignment = TextAnchor.UpperRight;
-		GUI.Label(new Rect((float) labelLeft, (float) 8, (float) 45, (float) 20), this.FormatSeconds(this.time), "AnimationLabelTime");
+		GUI.Label(new Rect(labelLeft, 8, 45, 20), this.FormatSeconds(this.time), "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelTime").alignment = TextAnchor.UpperCenter;
-		GUI.Label(new Rect((float) (labelLeft+45), (float) 8, (float) 10, (float) 20), "/", "AnimationLabelTime");
+		GUI.Label(new Rect(labelLeft+45, 8, 10, 20), "/", "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelLength").alignment = TextAnchor.UpperLeft;
-		GUI.Label(new Rect(((float) (labelLeft+58)), (float) 8, (float) 45, (float) 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
+		GUI.Label(new Rect((labelLeft+58), 8, 45, 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
 		int minus = (this.width - 128) - 14;
 		if ((minus < 20)) {
 			minus = 20;
 		}
-		this.time = GUI.HorizontalSlider(new Rect((float) 128, (float) 14, ((float) minus), (float) 10), this.GetCurrentTime(), (float) 0, this.maxLength);
+		this.time = GUI.HorizontalSlider(new Rect(128, 14, minus, 10), this.GetCurrentTime(), 0, this.maxLength);
 		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
 			this.SetCurrentTime();
@@ -249,7 +249,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 			// the end.
 			if(this.animationList.Length > 0 && this.animationList[animationIndex].loop){
 				if ((this.isPlaying)) {
-					this.time = (float) 0;
+					this.time = 0;
 					this.SetCurrentTime();
 					if ((this.animationList[animationIndex].sounds.Length > 0)) {
 						this.SetSoundCurrentTime();
@@ -265,20 +265,20 @@ public class AnimationPlayerList :  MonoBehaviour {
 		if (((this.draggable) && !(isFaded))) {
 			GUI.DragWindow();
 		}
-		if ((this.currentRect.x < ((float) this.horzOffset))) {
-			this.currentRect.x = (float) 0;
+		if ((this.currentRect.x < this.horzOffset)) {
+			this.currentRect.x = 0;
 			this.horzStick = -1;
-		} else if ((this.currentRect.x + this.currentRect.width) > (Screen.width - ((float) this.horzOffset))) {
-			this.currentRect.x = (float) (Screen.width - this.currentRect.width);
+		} else if ((this.currentRect.x + this.currentRect.width) > (Screen.width - this.horzOffset)) {
+			this.currentRect.x = Screen.width - this.currentRect.width;
 			this.horzStick = 1;
 		} else {
 			this.horzStick = 0;
 		}
-		if ((this.currentRect.y < ((float) this.vertOffset))) {
-			this.currentRect.y = (float) 0;
+		if ((this.currentRect.y < this.vertOffset)) {
+			this.currentRect.y = 0;
 			this.vertStick = -1;
-		} else if ((this.currentRect.y + this.currentRect.height) > (Screen.height - ((float) this.vertOffset))) {
-			this.currentRect.y = (float) (Screen.height - this.currentRect.height);
+		} else if ((this.currentRect.y + this.currentRect.height) > (Screen.height - this.vertOffset)) {
+			this.currentRect.y = Screen.height - this.currentRect.height;
 			this.vertStick = 1;
 		} else {
 			this.vertStick = 0;
@@ -289,9 +289,9 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public string FormatSeconds (float elapsed) {
-		float num = (float) (elapsed * 100);
-		int intMinutes = ((int) Mathf.Floor((num / ((float) 6000))));
-		int intSeconds = ((int) Mathf.Floor(((num % ((float) 6000))) / ((float) 100)));
+		float num = elapsed * 100;
+		int intMinutes = ((int) Mathf.Floor((num / 6000)));
+		int intSeconds = ((int) Mathf.Floor(((num % 6000)) / 100));
 		return string.Format("{0:0}:{1:00}", intMinutes, intSeconds);
 	}
 	
@@ -306,7 +306,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 				if (!(this.animationList[animationIndex].animations[i])) {
 					continue;
 				}
-				if ((bool) longestAnimation) {
+				if (longestAnimation) {
 					if (!((this.longestAnimation[this.longestAnimation.clip.name].length) >= (this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].length))) {
 						this.longestAnimation = this.animationList[animationIndex].animations[i];
 					}
@@ -325,10 +325,10 @@ public class AnimationPlayerList :  MonoBehaviour {
 		{
 			for (int i = 0; i < this.animationList[j].animations.Length; ++i)
 			{
-				if (!(!(this.animationList[j].animations[i]))) {
+				if (this.animationList[j].animations[i]) {
 					AnimationState state = this.animationList[j].animations[i][this.animationList[j].animations[i].clip.name];
-					state.time = (float) 0;
-					state.speed = (float) 0;
+					state.time = 0;
+					state.speed = 0;
 					if ((((state.wrapMode == WrapMode.Default) || (state.wrapMode == WrapMode.Once)))) {
 						state.wrapMode = WrapMode.ClampForever;
 					}
@@ -346,8 +346,8 @@ public class AnimationPlayerList :  MonoBehaviour {
 		{
 			for (int i = 0; i < this.animationList[j].sounds.Length; ++i)
 			{
-				if (!(!(this.animationList[j].sounds[i]))) {
-					this.animationList[j].sounds[i].time = (float) 0;
+				if (this.animationList[j].sounds[i]) {
+					this.animationList[j].sounds[i].time = 0;
 					this.animationList[j].sounds[i].Stop();
 				}
 			}
@@ -361,13 +361,13 @@ public class AnimationPlayerList :  MonoBehaviour {
 			CancelInvoke();
 			for (int i = 0; i < this.animationList[animationIndex].animations.Length; ++i)
 			{
-				if (!(!(this.animationList[animationIndex].animations[i]))) {
-					this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].speed = (float) 0;
+				if (this.animationList[animationIndex].animations[i]) {
+					this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].speed = 0;
 				}
 			}
 			for (int i = 0; i < this.animationList[animationIndex].sounds.Length; ++i)
 			{
-				if (!(!(this.animationList[animationIndex].sounds[i]))) {
+				if (this.animationList[animationIndex].sounds[i]) {
 					this.animationList[animationIndex].sounds[i].Pause();
 				}
 			}
@@ -380,13 +380,13 @@ public class AnimationPlayerList :  MonoBehaviour {
 			CancelInvoke();
 			for (int i = 0; i < this.animationList[animationIndex].animations.Length; ++i)
 			{
-				if (!(!(this.animationList[animationIndex].animations[i]))) {
-					this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].speed = (float) 1;
+				if (this.animationList[animationIndex].animations[i]) {
+					this.animationList[animationIndex].animations[i][this.animationList[animationIndex].animations[i].clip.name].speed = 1;
 				}
 			}
 			for (int i = 0; i < this.animationList[animationIndex].sounds.Length; ++i)
 			{
-				if (!(!(this.animationList[animationIndex].sounds[i]))) {
+				if (this.animationList[animationIndex].sounds[i]) {
 					this.animationList[animationIndex].sounds[i].Play();
 				}
 			}
@@ -395,8 +395,8 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public float GetCurrentTime () {
-		float t = (float) 0;
-		if ((bool) longestAnimation) {
+		float t = 0;
+		if (longestAnimation) {
 			t = this.longestAnimation[this.longestAnimation.clip.name].time;
 		}
 		return t;
@@ -406,7 +406,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 		if((this.animationList.Length > 0)){
 			for (int ii = 0; ii < this.animationList[animationIndex].animations.Length; ++ii)
 			{
-				if (!(!(this.animationList[animationIndex].animations[ii]))) {
+				if (this.animationList[animationIndex].animations[ii]) {
 					this.animationList[animationIndex].animations[ii][this.animationList[animationIndex].animations[ii].clip.name].time = this.time;
 				}
 			}
@@ -414,7 +414,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 				if (!(this.isPlaying)) {
 					for (int ii = 0; ii < this.animationList[animationIndex].sounds.Length; ++ii)
 					{
-						if (!(!(this.animationList[animationIndex].sounds[ii]))) {
+						if (this.animationList[animationIndex].sounds[ii]) {
 							this.animationList[animationIndex].sounds[ii].time = this.time;
 						}
 					}
@@ -424,7 +424,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 					if ((this.isGUIChanged)) {
 						for (int ii = 0; ii < this.animationList[animationIndex].sounds.Length; ++ii)
 						{
-							if (!(!(this.animationList[animationIndex].sounds[ii]))) {
+							if (this.animationList[animationIndex].sounds[ii]) {
 								this.animationList[animationIndex].sounds[ii].Pause();
 							}
 						}
@@ -443,7 +443,7 @@ public class AnimationPlayerList :  MonoBehaviour {
 		if(this.animationList.Length > 0){
 			for (int i = 0; i < this.animationList[animationIndex].sounds.Length; ++i)
 			{
-				if (!(!(this.animationList[animationIndex].sounds[i]))) {
+				if (this.animationList[animationIndex].sounds[i]) {
 					this.animationList[animationIndex].sounds[i].time = this.time;
 					this.animationList[animationIndex].sounds[i].Play();
 				}
