@@ -26,11 +26,11 @@ public class CameraNavigator : MonoBehaviour
         CameraControl activeControl = Dispatcher.cameras.GetActiveCameraControl();
         // Centres the pad horizontally in pixels. With a 1024-wide screen and a 150-wide texture,
         // left is 512 - 75 = 437.
-        float left = (float) Mathf.Round((float) (Screen.width / 2.0 - guiTexture.texture.width / 2.0));
+        float left = Mathf.Round((float) (Screen.width / 2.0 - guiTexture.texture.width / 2.0));
         int bottom = 0;
         // GUITexture positions are in viewport units, so the pixel corner is converted through the
         // active camera.
-        Vector3 viewportPoint = activeCamera.ScreenToViewportPoint(new Vector3(left, (float) bottom, 0));
+        Vector3 viewportPoint = activeCamera.ScreenToViewportPoint(new Vector3(left, bottom, 0));
         Vector3 position = transform.position;
         position.x = viewportPoint.x;
         transform.position = position;

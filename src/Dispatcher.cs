@@ -202,10 +202,10 @@ public class Dispatcher : MonoBehaviour, UnityScript.Scripting.IEvaluationDomain
 		if (!RuntimeServices.EqualityOperator(_context.r, null))
 		{
 			_context.result = null;
-			if (RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(int)) || RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(float)))
+			if (_context.r is int || _context.r is float)
 				_context.result = ((IFormattable) _context.r).ToString(null, System.Globalization.CultureInfo.InvariantCulture);
-			else if (RuntimeServices.EqualityOperator(_context.r.GetType(), typeof(bool)))
-				_context.result = RuntimeServices.ToBool(_context.r) ? "true" : "false";
+			else if (_context.r is bool)
+				_context.result = (bool) _context.r ? "true" : "false";
 			else
 				_context.result = "'" + EscapeJs("" + _context.r) + "'";
 			DispatchEvalResult(_context.result);

@@ -37,11 +37,11 @@ public class TestMode : MonoBehaviour
 		if (commandLineVisible)
 		{
 			GUI.Label(new Rect(7f, 43f, 300f, 22f), "Teltatix Assets version: " + Dispatcher.version + "  [" + Dispatcher.date + "]");						
-			GUI.Label(new Rect(10f, (float) (Screen.height - 40), 150f, 22f), "Command line [" + commandNum + "]:");
+			GUI.Label(new Rect(10f, Screen.height - 40, 150f, 22f), "Command line [" + commandNum + "]:");
 			// Must come directly before the TextField so the name "commandLine" attaches to it;
 			// FocusControl below looks it up by that name.
 			GUI.SetNextControlName("commandLine");
-			commandLineString = GUI.TextField(new Rect(130f, (float) (Screen.height - 40), 330f, 22f), commandLineString);
+			commandLineString = GUI.TextField(new Rect(130f, Screen.height - 40, 330f, 22f), commandLineString);
 
 			// Focus is requested only once, so the user can still move focus away afterwards.
 			if (doFocus)
@@ -49,7 +49,7 @@ public class TestMode : MonoBehaviour
 				GUI.FocusControl("commandLine");
 				doFocus = false;
 			}
-			if (GUI.Button(new Rect(470f, (float) (Screen.height - 40), 70f, 22f), "Execute"))
+			if (GUI.Button(new Rect(470f, Screen.height - 40, 70f, 22f), "Execute"))
 				ExecuteCommandLine();
 		}
 	}
@@ -100,7 +100,7 @@ public class TestMode : MonoBehaviour
 		{
 			// Shift + key calls Match and a plain key calls Switch. Alpha1..Alpha0 map to 0..9 and
 			// Keypad1..Keypad0 map to 10..19, e.g. Shift+Keypad3 gives Match(12).
-			if ((bool) Input.GetKey(KeyCode.LeftShift) || (bool) Input.GetKey(KeyCode.RightShift)) 
+			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) 
 			{
 				if (Input.GetKeyDown(KeyCode.Alpha1))			Dispatcher.cameras.Match(0);
 				else if (Input.GetKeyDown(KeyCode.Alpha2))		Dispatcher.cameras.Match(1);
