@@ -196,15 +196,15 @@ public class AnimationPlayer :  MonoBehaviour {
 		}
 		// Camera gets mouse input unless the pointer is within the offset margin around the
 		// window; a faded window never blocks it.
-		bool ret = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
-		if (!(ret)) {
+		bool receiveMouseEvents = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		if (!(receiveMouseEvents)) {
 			CameraControl.lastWindowID = this.ID;
 		}
 		// Another window already holds the mouse, so this one must not hand it back to the camera.
 		if ((!(camControl.receiveMouseEvents) && ((CameraControl.lastWindowID != this.ID) && (CameraControl.lastWindowID != -99999)))) {
-			ret = false;
+			receiveMouseEvents = false;
 		}
-		camControl.receiveMouseEvents = ret;
+		camControl.receiveMouseEvents = receiveMouseEvents;
 	}
 	
 	private void WindowFunc (int windowID) {
@@ -237,13 +237,13 @@ public class AnimationPlayer :  MonoBehaviour {
 		GUI.Label(new Rect(labelLeft+45, 8, 10, 20), "/", "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelLength").alignment = TextAnchor.UpperLeft;
 		GUI.Label(new Rect((labelLeft+58), 8, 45, 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
-		int minus = (this.width - 128) - 14;
-		if ((minus < 20)) {
-			minus = 20;
+		int sliderWidth = (this.width - 128) - 14;
+		if ((sliderWidth < 20)) {
+			sliderWidth = 20;
 		}
 		// Slider shows the longest animation's time; a user drag returns a different value, which
 		// the next check applies to all clips.
-		this.time = GUI.HorizontalSlider(new Rect(128, 14, minus, 10), this.GetCurrentTime(), 0, this.maxLength);
+		this.time = GUI.HorizontalSlider(new Rect(128, 14, sliderWidth, 10), this.GetCurrentTime(), 0, this.maxLength);
 		// Read right after the slider so SetCurrentTime knows whether the change came from the user.
 		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
@@ -297,9 +297,9 @@ public class AnimationPlayer :  MonoBehaviour {
 	
 	public string FormatSeconds (float elapsed) {
 		// Works in hundredths; 125.7 s gives 12570, so 2 minutes and 5 seconds, shown as "2:05".
-		float num = elapsed * 100;
-		int intMinutes = ((int) Mathf.Floor((num / 6000)));
-		int intSeconds = ((int) Mathf.Floor(((num % 6000)) / 100));
+		float hundredths = elapsed * 100;
+		int intMinutes = ((int) Mathf.Floor((hundredths / 6000)));
+		int intSeconds = ((int) Mathf.Floor(((hundredths % 6000)) / 100));
 		return string.Format("{0:0}:{1:00}", intMinutes, intSeconds);
 	}
 	

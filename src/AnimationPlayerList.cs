@@ -196,14 +196,14 @@ public class AnimationPlayerList :  MonoBehaviour {
 		if ((!(isFaded) && currentRect.Contains(Event.current.mousePosition))) {
 			this.ResetAlpha();
 		}
-		bool ret = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
-		if (!(ret)) {
+		bool receiveMouseEvents = (!(new Rect((this.currentRect.x - this.horzOffset), (this.currentRect.y - this.vertOffset), (this.currentRect.width + (this.horzOffset * 2f)), (this.currentRect.height + (this.vertOffset * 2f))).Contains(Event.current.mousePosition)) || this.isFaded);
+		if (!(receiveMouseEvents)) {
 			CameraControl.lastWindowID = this.ID;
 		}
 		if ((!(camControl.receiveMouseEvents) && ((CameraControl.lastWindowID != this.ID) && (CameraControl.lastWindowID != -99999)))) {
-			ret = false;
+			receiveMouseEvents = false;
 		}
-		camControl.receiveMouseEvents = ret;
+		camControl.receiveMouseEvents = receiveMouseEvents;
 	}
 	
 	private void WindowFunc (int windowID) {
@@ -234,11 +234,11 @@ public class AnimationPlayerList :  MonoBehaviour {
 		GUI.Label(new Rect(labelLeft+45, 8, 10, 20), "/", "AnimationLabelTime");
 		GUI.skin.GetStyle("AnimationLabelLength").alignment = TextAnchor.UpperLeft;
 		GUI.Label(new Rect((labelLeft+58), 8, 45, 20), this.FormatSeconds(this.maxLength), "AnimationLabelLength");
-		int minus = (this.width - 128) - 14;
-		if ((minus < 20)) {
-			minus = 20;
+		int sliderWidth = (this.width - 128) - 14;
+		if ((sliderWidth < 20)) {
+			sliderWidth = 20;
 		}
-		this.time = GUI.HorizontalSlider(new Rect(128, 14, minus, 10), this.GetCurrentTime(), 0, this.maxLength);
+		this.time = GUI.HorizontalSlider(new Rect(128, 14, sliderWidth, 10), this.GetCurrentTime(), 0, this.maxLength);
 		this.isGUIChanged = GUI.changed;
 		if ((this.lastTime != this.time)) {
 			this.SetCurrentTime();
@@ -289,9 +289,9 @@ public class AnimationPlayerList :  MonoBehaviour {
 	}
 	
 	public string FormatSeconds (float elapsed) {
-		float num = elapsed * 100;
-		int intMinutes = ((int) Mathf.Floor((num / 6000)));
-		int intSeconds = ((int) Mathf.Floor(((num % 6000)) / 100));
+		float hundredths = elapsed * 100;
+		int intMinutes = ((int) Mathf.Floor((hundredths / 6000)));
+		int intSeconds = ((int) Mathf.Floor(((hundredths % 6000)) / 100));
 		return string.Format("{0:0}:{1:00}", intMinutes, intSeconds);
 	}
 	
