@@ -9,11 +9,11 @@ class EvalAssemblyReferences
     /// </summary>
     public static readonly System.Reflection.Assembly[] Value = new[] {
 	    System.Reflection.Assembly.GetExecutingAssembly(),
-	    typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid).Assembly,
-	    typeof(UnityEngine.Security).Assembly,
-	    typeof(Boo.Lang.AbstractGenerator).Assembly,
+	    typeof(object).Assembly,
+	    typeof(UnityEngine.Object).Assembly,
+	    typeof(Boo.Lang.Hash).Assembly,
 	    typeof(UnityScript.Lang.Array).Assembly,
-	    typeof(UnityScript.UnityScriptCompiler).Assembly,
+	    typeof(UnityScript.Scripting.Evaluator).Assembly,
 	    typeof(MouseLook).Assembly
     };
 }

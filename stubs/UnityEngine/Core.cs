@@ -24,8 +24,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute {}
 
-	public sealed class Security {}
-
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor }

@@ -21,11 +21,6 @@ namespace Boo.Lang
 	public class DuckTypedAttribute : Attribute
 	{
 	}
-
-	/// <summary>Only used to name this assembly (typeof(AbstractGenerator).Assembly).</summary>
-	public abstract class AbstractGenerator
-	{
-	}
 }
 
 namespace Boo.Lang.Runtime

@@ -6,14 +6,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Boo.Lang.Runtime;
 
-namespace UnityScript
-{
-	/// <summary>Only used to name this assembly (typeof(UnityScriptCompiler).Assembly).</summary>
-	public class UnityScriptCompiler
-	{
-	}
-}
-
 namespace UnityScript.Lang
 {
 	/// <summary>The growable, untyped JavaScript-style array.</summary>
